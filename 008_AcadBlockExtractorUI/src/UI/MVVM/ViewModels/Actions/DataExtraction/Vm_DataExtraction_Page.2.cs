@@ -1,0 +1,56 @@
+using AcadBlockExtractor.Models.Setup.ExtractionOutput;
+using AcadBlockExtractor_UI.BusinessLogic;
+using AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.DataExtraction;
+using AdWin = Autodesk.AutoCAD.ApplicationServices.Core;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+
+
+
+namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
+{
+    /// <summary>
+    /// Page view model that runs the block extraction with the saved output folder.
+    /// </summary>
+    public class Vm_DataExtraction_Page : ObservableObject
+    {
+
+        private readonly ExtractionOutputSettingsService _settingsService;
+        private ExtractionMethods _extractionMethods = new();
+
+        public Vm_DataExtraction_Page()
+        {
+            // This service holds its own settings object, so the folder used is whatever that
+            // instance read, not unsaved edits made on the settings page.
+            _settingsService = new ExtractionOutputSettingsService();
+            // Initialize commands
+            ClickCommand_DoExport = new RelayCommand(DoDataExtraction);
+        }
+
+        public RelayCommand ClickCommand_DoExport { get; }
+
+        /// <summary>
+        /// The command is also created by hand in the constructor and exposed as
+        /// ClickCommand_DoExport, which is the one bound by that name.
+        /// </summary>
+        [RelayCommand]
+        private async void DoDataExtraction()
+        {
+            try
+            {
+                // The window is hidden before the extraction so it does not cover the drawing
+                // while the work runs.
+                Window_Extract.Instance.Hide();
+
+                var _outputFolderPath = _settingsService.setupExtractionOutput.OutputFolderDirectory;
+
+                // "Form Board" is passed as a fixed argument; every run from this page uses it.
+                await _extractionMethods.DoAcadDBlockDataExtraction(_outputFolderPath, "Form Board");
+            }
+            catch (System.Exception ex)
+            {
+                AdWin.Application.ShowAlertDialog($"Error: {ex.Message}");
+            }
+        }
+    }
+}

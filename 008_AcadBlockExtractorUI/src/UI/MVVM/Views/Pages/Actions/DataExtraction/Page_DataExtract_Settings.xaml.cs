@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.DataExtraction
+{
+    /// <summary>
+    /// Interaction logic for Page_DataExtract_Settings.xaml
+    /// </summary>
+    public partial class Page_DataExtract_Settings : Page
+    {
+        /// <summary>
+        /// One instance is reused whenever the service provider supplies this page.
+        /// </summary>
+        public Page_DataExtract_Settings()
+        {
+        }
+    }
+}

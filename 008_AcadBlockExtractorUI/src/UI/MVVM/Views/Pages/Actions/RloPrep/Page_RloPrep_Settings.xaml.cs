@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+
+namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.RloPrep
+{
+    /// <summary>
+    /// Interaction logic for Page_RloPrep_Settings.xaml
+    /// </summary>
+    public partial class Page_RloPrep_Settings : Page
+    {
+        /// <summary>
+        /// One instance is reused whenever the service provider supplies this page.
+        /// </summary>
+        public Page_RloPrep_Settings()
+        {
+        }
+    }
+}
