@@ -14,7 +14,7 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 
 using EzxLib.Models;
-using EzxLib.Models.Handlers;
+using static EzxLib.Models.Handlers;
 
 namespace EzxLib
 {

@@ -1,4 +1,3 @@
-using QualevanLib.Helpers;
 using GeometryHelper.Models;
 using System;
 using System.Collections.Generic;
