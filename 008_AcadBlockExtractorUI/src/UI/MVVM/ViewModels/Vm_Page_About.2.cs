@@ -10,7 +10,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels
     /// View model for the about page. VersionTitle is filled once, when the view model is
     /// constructed.
     /// </summary>
-    internal class Vm_Page_About : ObservableObject
+    public partial class Vm_Page_About
     {
         public string VersionTitle
         {

@@ -7,7 +7,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels
     /// Holds the about page's image, button texts and menu labels. Setters notify only on an actual
     /// change.
     /// </summary>
-    public class Vm_Page_About : BindableBase
+    public partial class Vm_Page_About : BindableBase
     {
         /// <summary>
         /// Images compare by reference, so a new BitmapImage always notifies.

@@ -6,13 +6,13 @@ using AcadBlockExtractor_UI.UI.Navigation;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using System.Windows;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Extensions.DependencyInjection;
 using System.IO;
 using System.Reflection;
 using AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.DataExtraction;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using RelayCommand = CommunityToolkit.Mvvm.Input.RelayCommand;
 using AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.About;
 using AcadBlockExtractor_UI.UI.Helpers;
 using AcadBlockExtractor_UI.Helpers;
@@ -184,7 +184,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
 
         #region Navigation Buttons
 
-        [RelayCommand]
         private void Check4Updates()
         {
             try
@@ -197,7 +196,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
                 Application.ShowAlertDialog($"Error: {ex.Message}");
             }
         }
-        [RelayCommand]
         private void GoToDownloads()
         {
             try
@@ -213,7 +211,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
             }
         }
 
-        [RelayCommand]
         private void UserAccTerms()
         {
             try
@@ -238,7 +235,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
             }
         }
 
-        [RelayCommand]
         private void GoToManageSubscription()
         {
             try

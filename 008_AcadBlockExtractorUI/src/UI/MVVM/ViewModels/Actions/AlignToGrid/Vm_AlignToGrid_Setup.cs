@@ -57,7 +57,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.AlignToGrid
             ClickCommand_Save = new RelayCommand(SaveSettings);
         }
 
-        [RelayCommand]
         private void SaveSettings()
         {
             try

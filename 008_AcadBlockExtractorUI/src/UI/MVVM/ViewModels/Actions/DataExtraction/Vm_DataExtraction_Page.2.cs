@@ -12,9 +12,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
     /// <summary>
     /// Page view model that runs the block extraction with the saved output folder.
     /// </summary>
-    public class Vm_DataExtraction_Page : ObservableObject
+    public partial class Vm_DataExtraction_Page
     {
-
         private readonly ExtractionOutputSettingsService _settingsService;
         private ExtractionMethods _extractionMethods = new();
 
@@ -29,11 +28,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
 
         public RelayCommand ClickCommand_DoExport { get; }
 
-        /// <summary>
-        /// The command is also created by hand in the constructor and exposed as
-        /// ClickCommand_DoExport, which is the one bound by that name.
-        /// </summary>
-        [RelayCommand]
         private async void DoDataExtraction()
         {
             try

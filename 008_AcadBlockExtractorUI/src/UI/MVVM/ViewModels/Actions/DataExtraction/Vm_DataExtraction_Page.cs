@@ -6,7 +6,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
     /// <summary>
     /// The command is assigned from outside. Replacing it notifies bindings.
     /// </summary>
-    public class Vm_DataExtraction_Page : BindableBase
+    public partial class Vm_DataExtraction_Page : BindableBase
     {
         // Extraction Settings - View 1:
 

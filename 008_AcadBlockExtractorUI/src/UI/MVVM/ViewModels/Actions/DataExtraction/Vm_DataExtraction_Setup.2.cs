@@ -18,16 +18,9 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
     /// Settings view model for data extraction: edits the list of custom block definitions and
     /// saves them.
     /// </summary>
-    public class Vm_DataExtraction_Setup : INotifyPropertyChanged
+    public partial class Vm_DataExtraction_Setup
     {
         private readonly ExtractionOutputSettingsService _settingsService;
-
-        public event PropertyChangedEventHandler? PropertyChanged;
-
-        protected virtual void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
 
         public Vm_DataExtraction_Setup()
         {
@@ -132,8 +125,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
         /// </summary>
         public ObservableCollection<string> DistinctBlockNames => new(CustomBlockInfos.Select(x => x.BlockName).Distinct());
 
-
-        [RelayCommand]
         private void SaveSettings()
         {
             try

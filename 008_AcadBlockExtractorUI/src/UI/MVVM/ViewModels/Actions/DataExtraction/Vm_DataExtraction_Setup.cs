@@ -5,7 +5,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using AcadBlockExtractor.BusinessLogic;
-using AcadBlockExtractor.BusinessLogic.Utils.Helpers;
 using AcadBlockExtractor_UI.BusinessLogic;
 using AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.DataExtraction;
 using MahApps.Metro.Controls;
@@ -17,7 +16,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
     /// Registered as a singleton, so the entered settings persist while the service provider lives.
     /// The paths and names are held as given, with no checks here.
     /// </summary>
-    public class Vm_DataExtraction_Setup : BindableBase
+    public partial class Vm_DataExtraction_Setup : BindableBase
     {
         // Extraction Settings - View 1:
         private String _dwgDirectory;

@@ -12,7 +12,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
     /// Navigation model for the data-extraction window: two entries, the extract action and its
     /// settings page.
     /// </summary>
-    public class Vm_DataExtraction_ShellNav : BindableBase
+    public partial class Vm_DataExtraction_ShellNav
     {
         /// <summary>
         /// Left empty here; only OptionsMenu is filled, so the shell shows these entries in its

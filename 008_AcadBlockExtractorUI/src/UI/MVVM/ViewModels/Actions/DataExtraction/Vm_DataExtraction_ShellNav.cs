@@ -7,7 +7,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
     /// <summary>
     /// Holds the image, info button texts and menu labels. Setters notify only on an actual change.
     /// </summary>
-    public class Vm_DataExtraction_ShellNav : BindableBase
+    public partial class Vm_DataExtraction_ShellNav : BindableBase
     {
         /// <summary>
         /// Images compare by reference, so assigning a new BitmapImage always notifies.

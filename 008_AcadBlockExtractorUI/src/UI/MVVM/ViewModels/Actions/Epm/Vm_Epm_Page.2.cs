@@ -12,15 +12,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
     /// <summary>
     /// Page view model that runs elevation point mapping.
     /// </summary>
-    public class Vm_Epm_Page : INotifyPropertyChanged
+    public partial class Vm_Epm_Page
     {
-        public event PropertyChangedEventHandler? PropertyChanged;
-
-        protected virtual void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
         public RelayCommand ClickCommand_DoEpm { get; }
 
         private ExtractionMethods _extractionMethods = new();
@@ -31,8 +24,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
             ClickCommand_DoEpm = new RelayCommand(DoEpm);
         }
 
-
-        [RelayCommand]
         private async void DoEpm()
         {
             try

@@ -6,7 +6,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
     /// <summary>
     /// The command is assigned from outside. Replacing it notifies bindings.
     /// </summary>
-    public class Vm_Epm_Page : BindableBase
+    public partial class Vm_Epm_Page : BindableBase
     {
         // Grid - View 0:
 

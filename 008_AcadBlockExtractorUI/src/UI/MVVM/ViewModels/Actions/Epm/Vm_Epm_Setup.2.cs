@@ -11,17 +11,9 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
     /// <summary>
     /// Settings view model for elevation point mapping, shown through a property grid.
     /// </summary>
-    public class Vm_Epm_Setup : INotifyPropertyChanged
+    public partial class Vm_Epm_Setup
     {
-
         private readonly EpmSettingsService _settingsService;
-
-        public event PropertyChangedEventHandler? PropertyChanged;
-
-        protected virtual void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string? propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
 
         /// <summary>
         /// Typed as object so the view can bind any metadata wrapper; a new wrapper is made per
@@ -59,8 +51,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
             ClickCommand_Save = new RelayCommand(SaveSettings);
         }
 
-
-        [RelayCommand]
         private void SaveSettings()
         {
             try

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using AcadBlockExtractor.BusinessLogic;
-using AcadBlockExtractor.BusinessLogic.Utils.Helpers;
 using AcadBlockExtractor_UI.BusinessLogic;
 using MahApps.Metro.Controls;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -15,7 +14,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
     /// Registered as a singleton, so these values persist while the service provider lives. The
     /// directories and names are not checked here.
     /// </summary>
-    public class Vm_Epm_Setup : BindableBase
+    public partial class Vm_Epm_Setup : BindableBase
     {
         // Extraction Settings - View 1:
         private String _dwgDirectory;

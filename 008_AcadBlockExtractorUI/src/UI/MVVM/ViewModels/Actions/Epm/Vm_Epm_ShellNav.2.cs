@@ -14,7 +14,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
     /// Navigation model for the elevation point mapping window: the action page and its settings
     /// page.
     /// </summary>
-    public class Vm_Epm_ShellNav : BindableBase
+    public partial class Vm_Epm_ShellNav
     {
         public ObservableCollection<MenuItem> Menu { get; } = new();
         public ObservableCollection<MenuItem> OptionsMenu { get; } = new();

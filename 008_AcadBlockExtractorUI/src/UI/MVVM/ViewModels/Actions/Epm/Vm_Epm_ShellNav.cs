@@ -8,7 +8,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
     /// <summary>
     /// Holds the image, info button texts and menu labels. Setters notify only on an actual change.
     /// </summary>
-    public class Vm_Epm_ShellNav : BindableBase
+    public partial class Vm_Epm_ShellNav : BindableBase
     {
         /// <summary>
         /// Images compare by reference, so assigning a new BitmapImage always notifies.

@@ -5,14 +5,8 @@ using Window_RloPrep = AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.RloPr
 
 namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
 {
-    public class Vm_RloPrep_Page : INotifyPropertyChanged
+    public partial class Vm_RloPrep_Page
     {
-        public event PropertyChangedEventHandler? PropertyChanged;
-        protected virtual void OnPropertyChanged([CallerMemberName] string? propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
         // Relay Commands
         public RelayCommand ClickCommand_DoRloPrep {get;}
 
@@ -27,7 +21,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
         /// Being async void, any exception after the await would go unhandled. This try is what
         /// reports it.
         /// </summary>
-        [RelayCommand]
         private async void DoRloPrep()
         {
             try

@@ -6,7 +6,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
     /// Commands are assigned from outside. The setters raise PropertyChanged, so bindings pick up a
     /// replaced command.
     /// </summary>
-    public class Vm_RloPrep_Page : BindableBase
+    public partial class Vm_RloPrep_Page : BindableBase
     {
         // Extraction Settings - View 1:
         private ICommand _extractEpm;

@@ -5,18 +5,12 @@ using System.Runtime.CompilerServices;
 using AcadBlockExtractor.Models.Setup.RloLayout;
 using AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.DataExtraction;
 using CommunityToolkit.Mvvm.Input;
-using PropertyTools.DataAnnotations;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
 {
-    public class Vm_RloPrep_Setup : INotifyPropertyChanged
+    public partial class Vm_RloPrep_Setup
     {
         private readonly RloLayoutSettingsService _settingsService;
-        public event PropertyChangedEventHandler? PropertyChanged;
-        protected virtual void OnPropertyChanged([CallerMemberName] string? propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
 
         /// <summary>
         /// Each read builds a new metadata object around the service's current setupRloLayout.
@@ -36,7 +30,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
             }
         }
 
-
         // Relay Commands
         public RelayCommand ClickCommand_Save { get; }
 
@@ -48,7 +41,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
             ClickCommand_Save = new RelayCommand(SaveSettings);
         }
 
-        [RelayCommand]
         private void SaveSettings()
         {
             try

@@ -5,7 +5,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using AcadBlockExtractor.BusinessLogic;
-using AcadBlockExtractor.BusinessLogic.Utils.Helpers;
 using AcadBlockExtractor_UI.BusinessLogic;
 using AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.RloPrep;
 using MahApps.Metro.Controls;
@@ -20,7 +19,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
     /// instance are not refreshed. Static fields are not part of serialized state.
     /// </summary>
     [Serializable]
-    public class Vm_RloPrep_Setup : BindableBase
+    public partial class Vm_RloPrep_Setup : BindableBase
     {
         
 

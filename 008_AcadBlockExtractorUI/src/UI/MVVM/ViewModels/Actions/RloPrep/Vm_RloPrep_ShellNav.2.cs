@@ -9,7 +9,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
     /// Navigation entries for the RLO preparation window. Both entries go into OptionsMenu, and
     /// Menu stays empty.
     /// </summary>
-    public class Vm_RloPrep_ShellNav : BindableBase
+    public partial class Vm_RloPrep_ShellNav
     {
         public ObservableCollection<MenuItem> Menu { get; } = new();
         public ObservableCollection<MenuItem> OptionsMenu { get; } = new();

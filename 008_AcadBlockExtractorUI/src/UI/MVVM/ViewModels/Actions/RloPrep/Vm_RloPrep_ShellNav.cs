@@ -8,7 +8,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
     /// Holds the shell's image, info button texts and menu labels. Each setter raises
     /// PropertyChanged only when the value actually changes.
     /// </summary>
-    public class Vm_RloPrep_ShellNav : BindableBase
+    public partial class Vm_RloPrep_ShellNav : BindableBase
     {
         /// <summary>
         /// BitmapImage compares by reference, so assigning a new image always notifies, even when
