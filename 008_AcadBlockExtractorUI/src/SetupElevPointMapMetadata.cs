@@ -97,4 +97,14 @@ namespace AcadBlockExtractor_UI
         }
     }
 
+    /// <summary>
+    /// The same property-grid wrapper, for the extraction-output and model-cleanup settings.
+    /// </summary>
+    public class SetupMetaData_ExtractOutput(object instance) : SetupElevPointMapMetadata(instance);
+
+    /// <summary>
+    /// The same property-grid wrapper, for the robotic layout settings.
+    /// </summary>
+    public class SetupRloPrepMetadata(object instance) : SetupElevPointMapMetadata(instance);
+
 }
