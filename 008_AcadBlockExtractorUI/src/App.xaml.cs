@@ -18,7 +18,6 @@ using AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.RloPrep;
 using AcadBlockExtractor_UI.UI.Navigation;
 using ControlzEx.Theming;
 using Microsoft.Extensions.DependencyInjection;
-using Autodesk.AutoCAD.ApplicationServices;
 using AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.ElevPointMapping;
 using AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.ElevPointMapping;
 using ColorConverter = System.Windows.Media.ColorConverter;
@@ -88,7 +87,6 @@ namespace AcadBlockExtractor_UI
 
             // Transient registrations give a new instance on every resolve.
             services.AddTransient<System.Windows.Navigation.NavigationService>();
-            services.AddTransient<FrameAnimator>();
         }
         
         protected override void OnStartup(StartupEventArgs e)

@@ -1,5 +1,4 @@
 using Autodesk.AutoCAD.ApplicationServices;
-using AcadBlockExtractor_UI.UI.MVVM.Views.Main;
 using System;
 using System.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;

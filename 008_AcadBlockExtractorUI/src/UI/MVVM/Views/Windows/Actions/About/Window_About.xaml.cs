@@ -58,7 +58,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.About
                         UriKind.RelativeOrAbsolute));
                 };
                 
-                Helpers.WindowHelper.SizeToScreenPct(this, widthPercent: 45, heightPercent: 80);
+                Helpers.WindowHelper.SizeToScreenPct(this, pctW: 45, pctH: 80);
                 
                 // Reset the singleton when this instance closes
                 this.Closed += (s, e) => {

@@ -39,7 +39,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.AlignToGrid
                     UriKind.RelativeOrAbsolute));
             };
 
-            Helpers.WindowHelper.SizeToScreenPct(this, widthPercent: 30, heightPercent: 60);
+            Helpers.WindowHelper.SizeToScreenPct(this, pctW: 30, pctH: 60);
 
             // Reset the singleton when this instance closes
             this.Closed += (s, e) =>

@@ -44,7 +44,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.DataExtraction
                     UriKind.RelativeOrAbsolute));
             };
             
-            Helpers.WindowHelper.SizeToScreenPct(this, widthPercent: 35, heightPercent: 60);
+            Helpers.WindowHelper.SizeToScreenPct(this, pctW: 35, pctH: 60);
             
             // Reset the singleton when this instance closes
             this.Closed += (s, e) => {

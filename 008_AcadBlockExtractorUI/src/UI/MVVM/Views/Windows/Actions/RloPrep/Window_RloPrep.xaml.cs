@@ -1,6 +1,5 @@
 using AcadBlockExtractor_UI.UI.Helpers;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels;
-using AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.TitleblockScraping;
 using AcadBlockExtractor_UI.UI.Navigation;
 using MahApps.Metro.Controls;
 using System;
