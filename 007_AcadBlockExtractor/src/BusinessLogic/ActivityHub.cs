@@ -109,7 +109,7 @@ namespace AcadBlockExtractor.BusinessLogic
         /// <summary>
         /// New items go to index 0, so the list stays newest first.
         /// </summary>
-        public void UpdateStatus(string stat, bool uppercase, bool endbreak)
+        public void UpdateStatus(string stat, bool uppercase = false, bool endbreak = false)
         {
             //https://stackoverflow.com/questions/27508964/wpf-update-control-propertychanged
 

@@ -4,7 +4,6 @@ using AcadBlockExtractor.Helpers.Drawing;
 using AcadBlockExtractor.Helpers.UserPrompting;
 using AcadBlockExtractor.Models;
 using AcadBlockExtractor.Models.MyObjects;
-using AcadBlockExtractor.Models.Session;
 using AcadBlockExtractor.Models.Setup.ElevPointMapping;
 using AcadBlockExtractor.Models.Setup.ExtractionOutput;
 using AcadBlockExtractor.Models.Setup.ModelCleanup;
@@ -291,7 +290,7 @@ namespace AcadBlockExtractor.BusinessLogic
                 // The aligned copies go to "ATG-"-prefixed layers, so they stay apart from the
                 // originals while the originals are deleted. For example, originals on "Walls" get
                 // copies on "ATG-Walls".
-                DrawHelper.DrawLinesFromLineInfos(lineInfos, layerIdOverride: null, layerNamePrefixOverride: atgprefix);
+                DrawHelper.DrawLinesFromLineInfos(lineInfos, layerId: null, layerPrefix: atgprefix);
 
 
                 if (!alignToGridSettingsService.setupModelCleanup.PreserveOgTraced)
@@ -309,7 +308,7 @@ namespace AcadBlockExtractor.BusinessLogic
                     var layerNames = copiedover.Select(s => s.LayerName).Distinct().ToArray();
 
                     var msg = "Deleting original geometry objects and replacing with newly aligned objects.";
-                    ActivityHub.Instance.UpdateStatus(msg, overwrite: true, done: false);
+                    ActivityHub.Instance.UpdateStatus(msg, uppercase: true, endbreak: false);
 
                     foreach (var copiedent in copiedover)
                     {
@@ -318,7 +317,7 @@ namespace AcadBlockExtractor.BusinessLogic
 
 
                     msg = "Deleting empty layers.";
-                    ActivityHub.Instance.UpdateStatus(msg, overwrite: true, done: false);
+                    ActivityHub.Instance.UpdateStatus(msg, uppercase: true, endbreak: false);
 
                     foreach (var layerName in layerNames)
                     {
@@ -900,7 +899,7 @@ namespace AcadBlockExtractor.BusinessLogic
                 List<EntityInfo> entityInfos = new List<EntityInfo>();
 
                 var msg = $"Drawing new lines to uniform construction grid.";
-                ActivityHub.Instance.UpdateStatus(msg, overwrite: true, done: false);
+                ActivityHub.Instance.UpdateStatus(msg, uppercase: true, endbreak: false);
 
                 foreach (var blockInfo in blockInfos)
                 {
@@ -908,7 +907,7 @@ namespace AcadBlockExtractor.BusinessLogic
                     // block's other lines.
                     var lineInfos = blockInfo.LineInfos.OrderByDescending(o => o.LayerByMText).ToArray();
 
-                    DrawHelper.DrawLinesFromLineInfos(lineInfos, blockInfo.layerId, layerNamePrefixOverride: null);
+                    DrawHelper.DrawLinesFromLineInfos(lineInfos, blockInfo.layerId, layerPrefix: null);
 
 
                     // The returned entries name the original block reference, not the new lines,
@@ -926,7 +925,7 @@ namespace AcadBlockExtractor.BusinessLogic
             {
                 var ErrMsg = "Acad Tools: " + mtdlmn;
                 var msg = ErrMsg + ": " + ex.Message;
-                ActivityHub.Instance.UpdateStatus(msg, overwrite: true, done: false);
+                ActivityHub.Instance.UpdateStatus(msg, uppercase: true, endbreak: false);
             }
             // On any failure this returns an empty array, so the caller deletes no blocks even if
             // some lines were already drawn.

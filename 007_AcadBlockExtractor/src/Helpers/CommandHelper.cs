@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.EditorInput;
 using System.Reflection;
 using Autodesk.AutoCAD.DatabaseServices;
-using ObjectHelper.Service;
 using System;
 
 namespace AcadBlockExtractor.Helpers

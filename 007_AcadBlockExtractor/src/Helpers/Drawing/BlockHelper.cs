@@ -10,16 +10,12 @@ using AcadBlockExtractor.Models;
 using AcadBlockExtractor.Models.MyObjects;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using static DrawHelper;
-using static EntityHelper;
+using static AcadBlockExtractor.Helpers.Drawing.DrawHelper;
+using static AcadBlockExtractor.Helpers.Drawing.EntityHelper;
 using System.Threading.Tasks;
-using static GeometryHelper.GeoHelp;
-using static GeometryHelper.GeoMath;
 using System.Xml.Linq;
 using NumberHelper;
 using StringHelper;
-using StringHelper.DataTypes;
-using StringHelper.DataTypes.Attribs;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
 using System.ComponentModel;
@@ -28,10 +24,8 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using static NumberHelper.NumHelp;
-using static StringHelper.StringHelp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Log = EzxLib.Log;
 using Autodesk.AutoCAD.Internal;
 using EzxLib;
 using Acad = Autodesk.AutoCAD.ApplicationServices;
@@ -195,7 +189,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
         /// Keeps only the ids that resolve to block references passing the dynamic and name
         /// filters. Any error yields an empty list, not a partial one.
         /// </summary>
-        internal static List<BlockReference> GetBlockReferencesFromObjId(Database db, Transaction tr, ObjectId[] objectIds, bool mustbedynamic, bool foredits, string name)
+        internal static List<BlockReference> GetBlockReferencesFromObjId(Database db, Transaction tr, ObjectId[] objectIds, bool mustbedynamic, bool foredits = false, string name = null)
         {
             string currentMethodName = "";
             try { currentMethodName = GetCurrentMethod().Name; } catch (Exception) { }
@@ -306,7 +300,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
         /// BlockReference (not a subclass), it passes the dynamic filter, and, if a name is given,
         /// its definition name matches ignoring case.
         /// </summary>
-        internal static BlockReference GetBlockReferenceFromObjId(Transaction tr, ObjectId objectId, bool mustbedynamic, bool forediting, string name)
+        internal static BlockReference GetBlockReferenceFromObjId(Transaction tr, ObjectId objectId, bool mustbedynamic, bool forediting, string name = null)
         {
             DBObject tempDbObj = null;
             string currentMethodName = "";

@@ -12,6 +12,7 @@ using System.Reflection;
 using AcadBlockExtractor.BusinessLogic;
 using AcadBlockExtractor.Models;
 using AcadBlockExtractor.Models.MyObjects;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace AcadBlockExtractor.Helpers.Drawing
 {

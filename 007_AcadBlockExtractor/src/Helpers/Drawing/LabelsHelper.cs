@@ -13,10 +13,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
-using EzxLib.Classes;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
-using BlockHelper = AcadBlockExtractor.Helpers.BlockHelper;
+using BlockHelper = AcadBlockExtractor.Helpers.Drawing.BlockHelper;
 using Polyline3d = Autodesk.AutoCAD.DatabaseServices.Polyline3d;
 
 namespace AcadBlockExtractor.Helpers.Drawing

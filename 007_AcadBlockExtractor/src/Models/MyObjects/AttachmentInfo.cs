@@ -1,10 +1,8 @@
 using AcadBlockExtractor.BusinessLogic;
-using AcadBlockExtractor.Models.Setup.DataExtractor;
 using EzxLib;
 using GeometryHelper;
 using GeometryHelper.Models;
 using NumberHelper;
-using NumberHelper.Models;
 using System;
 using System.Linq;
 
