@@ -109,6 +109,9 @@ namespace AutoCADStandIn
         public static IReadOnlyList<string> Messages => Editor.Messages;
         public static IReadOnlyList<string> Alerts => Autodesk.AutoCAD.ApplicationServices.Core.Application.Alerts;
 
+        /// <summary>The object itself, read without a transaction (erased ones too).</summary>
+        public static T Get<T>(ObjectId id) where T : DBObject => (T)id.O;
+
         /// <summary>The live entities of the active drawing's model space.</summary>
         public static ObjectId[] ModelSpaceIds() => ((BlockTableRecord)Db.CurrentSpaceId.O).Cast<ObjectId>().ToArray();
     }
