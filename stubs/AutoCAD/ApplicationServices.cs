@@ -15,7 +15,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         internal static readonly List<string> Alerts = new List<string>();
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
         public static Autodesk.AutoCAD.Windows.Window MainWindow { get; } = new Autodesk.AutoCAD.Windows.Window();
-        /// <summary>Records the message; nothing is shown and nothing waits.</summary>
+        /// <summary>Records the message (HostSetup.Alerts); nothing is shown and nothing waits.</summary>
         public static void ShowAlertDialog(string message) => Alerts.Add(message);
     }
 }

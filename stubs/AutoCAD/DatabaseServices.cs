@@ -117,7 +117,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Database : IDisposable
+    public class Database
     {
         internal static readonly Dictionary<string, Database> Saved = new Dictionary<string, Database>();
         internal Dictionary<long, DBObject> Objs = new Dictionary<long, DBObject>();
@@ -146,7 +146,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Tablestyle => I(tbs);
         public ObjectId CurrentSpaceId => I(ms);
         public string Filename { get; private set; }
-        public void Dispose() { }
 
         /// <summary>
         /// Writes a listing of the objects to fileName and keeps a copy of the drawing under that
@@ -187,7 +186,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Open.Add(t);
             return t;
         }
-        public Transaction TopTransaction => Open.LastOrDefault();
+        internal Transaction TopTransaction => Open.LastOrDefault();
         internal void Touch(DBObject o)
         {
             var t = TopTransaction;
@@ -256,7 +255,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     /// <summary>Looks names up ignoring case; enumerates the live records of a copy of its list.</summary>
     public abstract class SymbolTable : DBObject, IEnumerable
     {
-        public ObjectId Add(SymbolTableRecord value) => AddTo("Ids", value);
+        public ObjectId Add(SymbolTableRecord value) => Has(value.Name) ? throw new InvalidOperationException("eDuplicateRecordName") : AddTo("Ids", value);
         public bool Has(string key) => Find(key) != null;
         public ObjectId this[string key] => Find(key)?.ObjectId ?? throw new InvalidOperationException("eKeyNotFound");
         SymbolTableRecord Find(string key) => Bag<List<ObjectId>>("Ids").Select(i => (SymbolTableRecord)i.O)
@@ -302,7 +301,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public struct DBDictionaryEntry
     {
-        public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
+        internal DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
         public string Key { get; }
         public ObjectId Value { get; }
     }
@@ -347,7 +346,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         readonly List<TypedValue> values;
         public ResultBuffer(params TypedValue[] values) { this.values = values.ToList(); }
-        public TypedValue[] AsArray() => values.ToArray();
+        internal TypedValue[] AsArray() => values.ToArray();
         public IEnumerator GetEnumerator() => values.GetEnumerator();
         public void Dispose() { }
     }

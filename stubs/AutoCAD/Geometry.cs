@@ -42,8 +42,8 @@ namespace Autodesk.AutoCAD.Geometry
         public double Y { get; }
         public double Z { get; }
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
-        public static Vector3d ZAxis => new Vector3d(0, 0, 1);
-        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+        internal static Vector3d ZAxis => new Vector3d(0, 0, 1);
+        internal double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         internal Point3d Point => new Point3d(X, Y, Z);
         /// <summary>Turns and scales the vector; the matrix's displacement does not apply to it.</summary>
         public Vector3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 0);

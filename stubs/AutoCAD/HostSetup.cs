@@ -56,7 +56,7 @@ namespace AutoCADStandIn
         }
 
         /// <summary>
-        /// Inserts the block into model space. A dynamic block gets an anonymous variant block
+        /// Inserts the block into model space, turned by rotation (radians). A dynamic block gets an anonymous variant block
         /// ("*U..") holding a copy of its entities, or the given geometry, and its property
         /// defaults with the given values put over them. Each attribute definition gives an
         /// attribute, its text taken from attributes by tag or else the definition's default.
