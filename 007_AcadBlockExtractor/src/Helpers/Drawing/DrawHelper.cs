@@ -332,10 +332,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     foreach (var lineInfo in lines)
                     {
                         // A line whose endpoints exactly match, in either direction, one already
-                        // drawn on the same layer name is skipped as a duplicate; points are
+                        // drawn on the same layer is skipped as a duplicate; points are
                         // compared with ==, so near-equal floating-point ends are not treated as
                         // the same.
-                        var found = doneLines.Exists(e =>  e.LayerName == layername &&
+                        var found = doneLines.Exists(e =>  e.LayerId == lineLayerId.Value &&
                         ((e.StartPoint == lineInfo.StartPoint
                         && e.EndPoint == lineInfo.EndPoint)
                         || (e.EndPoint == lineInfo.StartPoint
