@@ -907,7 +907,7 @@ namespace AcadBlockExtractor.BusinessLogic
                     // block's other lines.
                     var lineInfos = blockInfo.LineInfos.OrderByDescending(o => o.LayerByMText).ToArray();
 
-                    DrawHelper.DrawLinesFromLineInfos(lineInfos, blockInfo.layerId, layerPrefix: null);
+                    DrawHelper.DrawLinesFromLineInfos(lineInfos, layerId: null, layerPrefix: null);
 
 
                     // The returned entries name the original block reference, not the new lines,
