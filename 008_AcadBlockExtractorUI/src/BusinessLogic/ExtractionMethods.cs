@@ -242,6 +242,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                                                         err,
                                                         System.Windows.Forms.MessageBoxButtons.OK);
 
+                    processingResult = new ProcessingResult();
                     processingResult.ErrorMessages.Add(err);
                     return;
                 }
@@ -349,10 +350,9 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                 outcome = await Task.Run(() => extractorMethodHub.DoFullRloPrep(objectIds));
 
 
-                // Checked before the null test below, so a null outcome from DoFullRloPrep throws
-                // here and is reported by the catch block, not by the "Failed. Reason unknown."
-                // message.
-                if (outcome.ErrorMessages.Count > 0)
+                // Checked before the null test below; a null outcome from DoFullRloPrep passes on
+                // to the "Failed. Reason unknown." message.
+                if (outcome?.ErrorMessages.Count > 0)
                 {
                     string errorMsg = string.Join("\n", outcome.ErrorMessages);
 
@@ -365,6 +365,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                     var err = "Failed. Reason unknown.";
                     windowHelper.ShowCenteredMessageBox("Attention!", err, System.Windows.Forms.MessageBoxButtons.OK);
 
+                    outcome = new ProcessingResult();
                     outcome.ErrorMessages.Add(err);
                     return outcome;
                 }
@@ -618,6 +619,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                         {
                             var err = "Failed. Reason unknown.";
 
+                            processingResult1 = new ProcessingResult();
                             processingResult1.ErrorMessages.Add(err);
                             return processingResult1;
                         }
@@ -651,6 +653,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                     {
                         var err = "Failed. Reason unknown.";
 
+                        processingResult = new ProcessingResult();
                         processingResult.ErrorMessages.Add(err);
                         return processingResult;
                     }
@@ -679,6 +682,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                         {
                             var err = "Failed. Reason unknown.";
 
+                            processingResult = new ProcessingResult();
                             processingResult.ErrorMessages.Add(err);
                             return processingResult;
                         }
