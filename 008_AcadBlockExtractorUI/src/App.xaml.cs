@@ -3,6 +3,8 @@ using System.Windows;
 using AcadBlockExtractor_UI.BusinessLogic;
 using AcadBlockExtractor_UI.UI;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels;
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About;
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.AlignToGrid;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep;
@@ -82,6 +84,13 @@ namespace AcadBlockExtractor_UI
             services.AddSingleton<Vm_Epm_Page>();
             services.AddSingleton<Vm_Epm_Setup>();
             services.AddSingleton<Vm_Epm_ShellNav>();
+
+            services.AddSingleton<Vm_AlignToGrid_Page>();
+            services.AddSingleton<Vm_AlignToGrid_Setup>();
+            services.AddSingleton<Vm_AlignToGrid_ShellNav>();
+
+            services.AddSingleton<Vm_About>();
+            services.AddSingleton<Vm_About_ShellNav>();
 
             services.AddSingleton<Vm_Page_About>();
 

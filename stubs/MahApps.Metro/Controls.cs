@@ -36,6 +36,8 @@ namespace MahApps.Metro.Controls
             typeof(IEnumerable), typeof(HamburgerMenu), new PropertyMetadata(null, (d, e) => ((HamburgerMenu)d).optionsButtons.ItemsSource = (IEnumerable)e.NewValue));
         public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register(nameof(ItemTemplate),
             typeof(DataTemplate), typeof(HamburgerMenu), new PropertyMetadata(null, (d, e) => ((HamburgerMenu)d).buttons.ItemTemplate = (DataTemplate)e.NewValue));
+        public static readonly DependencyProperty OptionsItemTemplateProperty = DependencyProperty.Register(nameof(OptionsItemTemplate),
+            typeof(DataTemplate), typeof(HamburgerMenu), new PropertyMetadata(null, (d, e) => ((HamburgerMenu)d).optionsButtons.ItemTemplate = (DataTemplate)e.NewValue));
         public static readonly DependencyProperty SelectedItemProperty =
             DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(HamburgerMenu));
         public static readonly DependencyProperty SelectedOptionsItemProperty =
@@ -53,6 +55,7 @@ namespace MahApps.Metro.Controls
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public IEnumerable OptionsItemsSource { get => (IEnumerable)GetValue(OptionsItemsSourceProperty); set => SetValue(OptionsItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+        public DataTemplate OptionsItemTemplate { get => (DataTemplate)GetValue(OptionsItemTemplateProperty); set => SetValue(OptionsItemTemplateProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public object SelectedOptionsItem { get => GetValue(SelectedOptionsItemProperty); set => SetValue(SelectedOptionsItemProperty, value); }
 

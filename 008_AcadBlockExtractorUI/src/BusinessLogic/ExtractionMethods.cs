@@ -419,8 +419,8 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                     }
                     else
                     {
-                        // This hides the align-to-grid window, not an elevation-mapping window.
-                        Window_AlignToGrid.Instance.Hide();
+                        // This hides the elevation point mapping window.
+                        Window_Epm.Instance.Hide();
                         return;
                     }
                 }

@@ -215,9 +215,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
         {
             try
             {
-                // The extraction window is hidden first so the message box is not hidden behind
-                // it.
-                Window_Extract.Instance.Hide();
+                // The about window is hidden first so the message box is not hidden behind it.
+                Window_About.Instance.Hide();
                 appSettingsService.setup_App.AcceptedUseTerms = true;
                 appSettingsService.SaveAppSettings();
 

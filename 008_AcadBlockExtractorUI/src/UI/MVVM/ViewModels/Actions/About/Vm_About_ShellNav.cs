@@ -44,7 +44,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
                 {
                     Icon = new PackIconFontAwesome() { Kind = PackIconFontAwesomeKind.CrownSolid },
                     Label = $"Licesne & Subscription",
-                    NavigationType = typeof(Page_Disclaimer),
+                    NavigationType = typeof(Page_License),
                     NavigationDestination = new Uri("UI/MVVM/Views/Pages/Actions/About/Page_License.xaml", UriKind.RelativeOrAbsolute)
                 });
             }

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,6 +16,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.About
         /// </summary>
         public Page_About()
         {
+            InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_Page_About>();
         }
         #endregion //END Constructor
     }

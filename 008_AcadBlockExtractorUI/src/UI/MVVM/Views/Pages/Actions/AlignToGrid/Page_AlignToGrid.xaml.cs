@@ -1,3 +1,5 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.AlignToGrid;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Controls;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.AlignToGrid
@@ -12,6 +14,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.AlignToGrid
         /// </summary>
         public Page_AlignToGrid()
         {
+            InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_AlignToGrid_Page>();
         }
     }
 }

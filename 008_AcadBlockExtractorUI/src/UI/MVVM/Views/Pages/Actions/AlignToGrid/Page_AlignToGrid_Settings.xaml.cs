@@ -1,3 +1,5 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.AlignToGrid;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Controls;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.AlignToGrid
@@ -12,6 +14,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.AlignToGrid
             // Builds the page from its markup. One instance is reused wherever the provider
             // supplies it.
             InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_AlignToGrid_Setup>();
         }
     }
 }

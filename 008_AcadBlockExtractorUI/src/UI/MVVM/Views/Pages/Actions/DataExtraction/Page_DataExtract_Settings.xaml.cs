@@ -1,3 +1,5 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Controls;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.DataExtraction
@@ -12,6 +14,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.DataExtraction
         /// </summary>
         public Page_DataExtract_Settings()
         {
+            InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_DataExtraction_Setup>();
         }
     }
 }

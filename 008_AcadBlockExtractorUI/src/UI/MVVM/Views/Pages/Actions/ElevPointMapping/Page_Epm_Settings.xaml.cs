@@ -1,3 +1,5 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Controls;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.ElevPointMapping
@@ -12,6 +14,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.ElevPointMapping
         /// </summary>
         public Page_Epm_Settings()
         {
+            InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_Epm_Setup>();
         }
     }
 }

@@ -1,3 +1,5 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Controls;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.RloPrep
@@ -12,6 +14,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.RloPrep
         /// </summary>
         public Page_RloPrep()
         {
+            InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_RloPrep_Page>();
         }
     }
 }

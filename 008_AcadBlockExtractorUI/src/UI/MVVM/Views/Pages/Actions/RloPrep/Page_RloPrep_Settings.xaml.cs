@@ -1,3 +1,5 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep;
+using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Controls;
 
 
@@ -13,6 +15,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.RloPrep
         /// </summary>
         public Page_RloPrep_Settings()
         {
+            InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_RloPrep_Setup>();
         }
     }
 }

@@ -4,8 +4,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Navigation;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels;
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About;
 using AcadBlockExtractor_UI.UI.Navigation;
 using MahApps.Metro.Controls;
+using Microsoft.Extensions.DependencyInjection;
 using MenuItem = AcadBlockExtractor_UI.UI.MVVM.ViewModels.MenuItem;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.About
@@ -54,6 +56,10 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.About
                 {
                     // Navigation waits for Loaded, after the frame has been placed in the menu's
                     // content. landurl is captured as it stood at construction.
+                    // The menu lists the registered navigation view model's items; it is taken
+                    // here, not in the constructor, because App builds one instance before its
+                    // provider exists.
+                    DataContext = App.ServiceProvider.GetRequiredService<Vm_About_ShellNav>();
                     navigationServiceEx.Navigate(new Uri(landurl,
                         UriKind.RelativeOrAbsolute));
                 };

@@ -5,8 +5,10 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Navigation;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels;
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.AlignToGrid;
 using AcadBlockExtractor_UI.UI.Navigation;
 using MahApps.Metro.Controls;
+using Microsoft.Extensions.DependencyInjection;
 using MenuItem = AcadBlockExtractor_UI.UI.MVVM.ViewModels.MenuItem;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.AlignToGrid
@@ -35,6 +37,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.AlignToGrid
             // has been placed in the menu's content.
             this.Loaded += (sender, args) =>
             {
+                // The menu lists the registered navigation view model's items.
+                DataContext = App.ServiceProvider.GetRequiredService<Vm_AlignToGrid_ShellNav>();
                 this.navigationServiceEx.Navigate(new Uri("/UI/MVVM/Views/Pages/Actions/AlignToGrid/Page_AlignToGrid.xaml",
                     UriKind.RelativeOrAbsolute));
             };

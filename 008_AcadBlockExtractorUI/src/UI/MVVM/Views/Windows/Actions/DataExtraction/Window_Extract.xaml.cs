@@ -7,6 +7,8 @@ using AcadBlockExtractor_UI.UI.Navigation;
 using MahApps.Metro.Controls;
 using System.Reflection;
 using System.Net;
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction;
+using Microsoft.Extensions.DependencyInjection;
 using MenuItem = AcadBlockExtractor_UI.UI.MVVM.ViewModels.MenuItem;
 
 namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.DataExtraction
@@ -38,6 +40,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.DataExtraction
             // This ensures the NavigationServiceEx is fully initialized before any navigation occurs
             this.Loaded += (sender, args) =>
             {
+                // The menu lists the registered navigation view model's items.
+                DataContext = App.ServiceProvider.GetRequiredService<Vm_DataExtraction_ShellNav>();
                 // The output page is loaded only after the window has loaded and the frame has
                 // been placed in the menu's content.
                 navigationServiceEx.Navigate(new Uri("/UI/MVVM/Views/Pages/Actions/DataExtraction/Page_DataExtract_Output.xaml",

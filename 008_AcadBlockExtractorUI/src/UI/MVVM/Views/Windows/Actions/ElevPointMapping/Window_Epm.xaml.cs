@@ -1,4 +1,6 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm;
 using MahApps.Metro.Controls;
+using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq;
 
@@ -28,7 +30,12 @@ public partial class Window_Epm : MetroWindow
 
         // Navigation waits for Loaded so the frame is already hosted in the menu before the first
         // page loads.
-        Loaded += (sender, args) => navigationServiceEx.Navigate(new Uri("/UI/MVVM/Views/Pages/Actions/ElevPointMapping/Page_Epm.xaml", UriKind.RelativeOrAbsolute), null);
+        Loaded += (sender, args) =>
+        {
+            // The menu lists the registered navigation view model's items.
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_Epm_ShellNav>();
+            navigationServiceEx.Navigate(new Uri("/UI/MVVM/Views/Pages/Actions/ElevPointMapping/Page_Epm.xaml", UriKind.RelativeOrAbsolute), null);
+        };
 
         #endregion
 

@@ -1,7 +1,9 @@
 using AcadBlockExtractor_UI.UI.Helpers;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels;
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep;
 using AcadBlockExtractor_UI.UI.Navigation;
 using MahApps.Metro.Controls;
+using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -35,7 +37,12 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.RloPrep
             // hamburger menu.
             HamburgerMenuControl.Content = navigationServiceEx.Frame;
             // The first page is loaded only after Loaded, once the frame is part of the window.
-            Loaded += (sender, args) => navigationServiceEx.Navigate(new Uri("/UI/MVVM/Views/Pages/Actions/RloPrep/Page_RloPrep.xaml", UriKind.RelativeOrAbsolute));
+            Loaded += (sender, args) =>
+            {
+                // The menu lists the registered navigation view model's items.
+                DataContext = App.ServiceProvider.GetRequiredService<Vm_RloPrep_ShellNav>();
+                navigationServiceEx.Navigate(new Uri("/UI/MVVM/Views/Pages/Actions/RloPrep/Page_RloPrep.xaml", UriKind.RelativeOrAbsolute));
+            };
 
             WindowHelper.SizeToScreenPct(this, 30, 60);
 
