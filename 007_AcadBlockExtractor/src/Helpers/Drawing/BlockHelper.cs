@@ -230,8 +230,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
             return new List<BlockReference>();
         }
         /// <summary>
-        /// Finds a dynamic property by exact, case-sensitive name. The first match with a non-null
-        /// value is returned; otherwise an empty BlockPropVal is returned.
+        /// Finds a dynamic property by name, ignoring case (GetBlockInfo stores names title-cased).
+        /// The first match with a non-null value is returned; otherwise an empty BlockPropVal is returned.
         /// </summary>
         internal BlockPropVal GetDynamicBlockPropVal(BlockReference blockReference, string name)
         {
@@ -267,7 +267,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         continue;
                     }
 
-                    if (dProp.PropertyName == name)
+                    if (string.Equals(dProp.PropertyName, name, StringComparison.OrdinalIgnoreCase))
                     {
                         if (dProp.Value != null)
                         {
@@ -453,8 +453,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
             try
             {
-                // A default Extents3d starts at the origin, and AddExtents only grows it, so the
-                // result always encloses (0,0,0).
+                // A default Extents3d sits at the origin, so the first bounds replace it rather
+                // than being added to it.
                 var pts = new Extents3d();
                 bool hasPts = false;
 
@@ -482,7 +482,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                         {
                                             if (row.Bounds != null)
                                             {
-                                                pts.AddExtents(row.Bounds.Value);
+                                                if (hasPts) pts.AddExtents(row.Bounds.Value); else pts = row.Bounds.Value;
                                                 hasPts = true;
                                             }
                                         }
@@ -501,7 +501,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                     if (row.Bounds != null)
                                         if (row.Bounds != null)
                                         {
-                                            pts.AddExtents(row.Bounds.Value);
+                                            if (hasPts) pts.AddExtents(row.Bounds.Value); else pts = row.Bounds.Value;
                                             hasPts = true;
                                         }
                                 }
@@ -514,7 +514,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                     if (row.Bounds != null)
                                         if (row.Bounds != null)
                                         {
-                                            pts.AddExtents(row.Bounds.Value);
+                                            if (hasPts) pts.AddExtents(row.Bounds.Value); else pts = row.Bounds.Value;
                                             hasPts = true;
                                         }
                                 }

@@ -127,6 +127,9 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         foreach (var pn in customBlockInfo.PropNamesArray)
                         {
                             var bpv = blockHelper.GetDynamicBlockPropVal(ctbr, pn);
+                            // A property the block lacks comes back unnamed; naming it keeps it in
+                            // its own column when the rows are merged below.
+                            bpv.PropName = pn;
                             tableItem.PropAtts.Add(bpv);
                         }
                     }
@@ -251,18 +254,18 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         cell.TextHeight = titleRowTxtHeight;
                         cell.Value = sum.ToString() + " Lf.";
                     }
-                    // Columns are widened only after every cell is filled, so the measurement
-                    // covers totals and headers.
-                    AutoSizeTable(table, db, tr);
-                    var curSpaceRecord = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
-                    curSpaceRecord.AppendEntity(table);
-                    tr.AddNewlyCreatedDBObject(table, true);
-                    curSpaceRecord.Dispose();
-                    // The export reads the finished table, so it runs after sizing. The title
-                    // doubles as the file name.
-                    TableToExcel(table, txt, fileoutpath);
-                    return table.ObjectId;
                 }
+                // Columns are widened only after every cell is filled, so the measurement
+                // covers totals and headers.
+                AutoSizeTable(table, db, tr);
+                var curSpaceRecord = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
+                curSpaceRecord.AppendEntity(table);
+                tr.AddNewlyCreatedDBObject(table, true);
+                curSpaceRecord.Dispose();
+                // The export reads the finished table, so it runs after sizing. The title
+                // doubles as the file name.
+                TableToExcel(table, txt, fileoutpath);
+                return table.ObjectId;
             }
             catch (Exception e)
             {

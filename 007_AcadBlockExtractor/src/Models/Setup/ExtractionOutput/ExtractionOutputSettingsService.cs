@@ -113,6 +113,9 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
             var newlyCreatedCustomBlockInfos = new System.Collections.Generic.List<CustomBlockInfo>();
             try
             {
+                // Other long-lived instances (the settings page, the numbering step) save this
+                // file too: start from what it holds now, so their changes are used and kept.
+                this.ReadSettingsFromStorage();
                 foreach (var blockInfo in blockInfos)
                 {
                     CustomBlockInfo newlyPersistedcustomBlockInfo = await PersistBlockNameToCustomBlockInfo(blockInfo);
