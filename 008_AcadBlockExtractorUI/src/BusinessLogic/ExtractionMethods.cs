@@ -638,10 +638,14 @@ namespace AcadBlockExtractor_UI.BusinessLogic
 
 
                     // For example, with folderoutpath "C:\Jobs" and dexname "A1", the output goes
-                    // to "C:\Jobs\DEX\A1". Directories are created only after AddTables2Drawing
-                    // succeeds.
+                    // to "C:\Jobs\DEX\A1". The folder is made before AddTables2Drawing, which
+                    // writes the spreadsheets into it.
                     string folderName = @"DEX\" + dexname;
                     string dirfullpath = folderoutpath + "\\" + folderName;
+                    if (!System.IO.Directory.Exists(dirfullpath))
+                    {
+                        System.IO.Directory.CreateDirectory(dirfullpath);
+                    }
 
                     //ADD Structured Data Tables To Drawing Dynamic Blocks Objects
                     var processingResult = await extractorMethodHub.AddTables2Drawing(objectIds, db, dexname, dirfullpath);
@@ -664,14 +668,8 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                     }
                     outcome.Messages.Add("Add Tables To Drawing:  " + processingResult.SuccessText);
 
-                    //create directory if not exits
                     if (!string.IsNullOrEmpty(folderoutpath))
                     {
-                        if (!System.IO.Directory.Exists(dirfullpath))
-                        {
-                            System.IO.Directory.CreateDirectory(dirfullpath);
-                        }
-
                         //Load Structured Data Tables From Drawing Dynamic Blocks Objects & Output File
                         processingResult = await extractorMethodHub.OutputVtkLmcFile(db, objectIds, dirfullpath, dexname, strucLayerName, VersionHelper.VersionText);
 
