@@ -1,6 +1,7 @@
 // Stand-in for AutoCAD's .NET API, namespace Autodesk.AutoCAD.Geometry: the points, vectors,
 // matrices and extents the add-in reads, computed here.
 using System;
+using System.Linq;
 
 namespace Autodesk.AutoCAD.Geometry
 {
@@ -26,7 +27,7 @@ namespace Autodesk.AutoCAD.Geometry
         public static Point3d Origin => new Point3d(0, 0, 0);
         public double DistanceTo(Point3d p) => (this - p).Length;
         internal Vector3d GetAsVector() => new Vector3d(X, Y, Z);
-        internal Point3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 1).Point;
+        public Point3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 1).Point;
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static bool operator ==(Point3d a, Point3d b) => (a - b).Length <= 1e-10;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
@@ -65,6 +66,7 @@ namespace Autodesk.AutoCAD.Geometry
         readonly double[] m;
         Matrix3d(double[] a) { m = a; }
         double this[int r, int c] => m == null ? (r == c ? 1 : 0) : m[r * 4 + c];
+        public static Matrix3d Identity => default;
         internal static Matrix3d Displacement(Vector3d v) => new Matrix3d(new[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1.0 });
         internal static Matrix3d Scaling(Scale3d s) => new Matrix3d(new[] { s.X, 0, 0, 0, 0, s.Y, 0, 0, 0, 0, s.Z, 0, 0, 0, 0, 1.0 });
         /// <summary>Turns by angle (radians, counterclockwise) about the axis through center.</summary>
@@ -96,6 +98,14 @@ namespace Autodesk.AutoCAD.Geometry
         public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
         public Point3d MinPoint { get; private set; }
         public Point3d MaxPoint { get; private set; }
+        /// <summary>Becomes the box around the eight transformed corners.</summary>
+        public void TransformBy(Matrix3d m)
+        {
+            Point3d a = MinPoint, b = MaxPoint;
+            var pts = new[] { a.X, b.X }.SelectMany(x => new[] { a.Y, b.Y }.SelectMany(y => new[] { a.Z, b.Z }.Select(z => new Point3d(x, y, z).TransformBy(m)))).ToList();
+            MinPoint = new Point3d(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z));
+            MaxPoint = new Point3d(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z));
+        }
         public void AddExtents(Extents3d src)
         {
             MinPoint = new Point3d(Math.Min(MinPoint.X, src.MinPoint.X), Math.Min(MinPoint.Y, src.MinPoint.Y), Math.Min(MinPoint.Z, src.MinPoint.Z));

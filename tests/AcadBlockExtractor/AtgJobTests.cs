@@ -22,7 +22,7 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
 
         /// <summary>
         /// Loose lines a little off the 1/32" grid (one repeated backwards), a point line, an open
-        /// polyline and a block at the origin holding a line; returns the selection.
+        /// polyline and a block at (100,50) turned 90° holding a line; returns the selection.
         /// </summary>
         static ObjectId[] Drawing()
         {
@@ -37,7 +37,7 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
                 HostSetup.Add(new Line(P(9.998, 0.001), P(0.002, 0)), "Walls"),
                 HostSetup.Add(new Line(P(5.001, 5.001), P(5.001, 5.001)), "Walls"),
                 HostSetup.Add(outline, "Outline"),
-                HostSetup.Insert("Frame", P(0, 0)),
+                HostSetup.Insert("Frame", P(100, 50), System.Math.PI / 2),
             };
         }
 
@@ -104,7 +104,7 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
                 var drawn = lines.Select(l => (l.Layer, l.StartPoint.X, l.StartPoint.Y, l.EndPoint.X, l.EndPoint.Y)).OrderBy(o => o.Layer).ThenBy(o => o.Item2);
                 Assert.Equal(new[]
                 {
-                    ("Frame", 0.0, 20.0, 5.0, 20.0),
+                    ("Frame", 80.0, 50.0, 80.0, 55.0),
                     ("Outline", 20.0, 0.0, 30.0, 0.0),
                     ("Outline", 30.0, 0.0, 30.0, 10.0),
                     ("Walls", 0.0, 0.0, 10.0, 0.0),
@@ -159,7 +159,8 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
         [Fact]
         public void PreserveOgTraced_KeepsTheOriginals_CopiesStayOnGrayAtgLayers_OnceEach()
         {
-            var ids = Drawing().Take(2).ToArray();
+            // The walls and one original on the grid already, which its aligned copy must not overkill.
+            var ids = Drawing().Take(2).Append(HostSetup.Add(new Line(P(0, 30), P(10, 30)), "OnGrid")).ToArray();
             var lineInfos = DrawHelper.EntityInfosToLineInfos(EntityHelper.GetEntityInfos(true, typeof(Line), ids).ToArray());
             DrawHelper.AlignLineInfosToGrid(lineInfos, 32);
             DrawHelper.DrawLinesFromLineInfos(lineInfos, layerId: null, layerPrefix: "ATG-");

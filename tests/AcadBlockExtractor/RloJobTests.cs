@@ -32,12 +32,13 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             var s = new RloLayoutSettingsService().setupRloLayout;
             var len = Math.Max(s.AutoLayerMinLength, 1) * 2;
             HostSetup.NewDocument();
-            // Wall 12: its longest line is on the primary-side layer. Wall 7: its primary line is
-            // shorter than a stud line, so it gets no layer of its own. "Note" holds no lines.
+            // Wall 12: its longest line is on the primary-side layer. Wall 7, standing at (200,0)
+            // turned 90°: its primary line is shorter than a stud line, so it gets no layer of its
+            // own. "Note" holds no lines.
             HostSetup.DefineBlock("Wall12", null, Ln(0, 0, len, 0, s.WallPrimarySideKey), Ln(0, 4, len / 2, 4, "Studs"), Tx("12", 1, 2));
             HostSetup.DefineBlock("Wall7", null, Ln(0, 20, len / 2, 20, s.WallPrimarySideKey), Ln(0, 24, len, 24, "Studs"), Tx("7", 1, 22));
             HostSetup.DefineBlock("Note", null, Tx("9", 50, 50));
-            var blocks = new[] { "Wall12", "Wall7", "Note" }.Select(b => HostSetup.Insert(b, Point3d.Origin, layer: "Blocks")).ToArray();
+            var blocks = new[] { "Wall12", "Wall7", "Note" }.Select(b => HostSetup.Insert(b, b == "Wall7" ? P(200, 0) : Point3d.Origin, b == "Wall7" ? Math.PI / 2 : 0, layer: "Blocks")).ToArray();
             // A line of the drawing on the primary-side layer crossing wall 12 is no block: it stays.
             var crossing = HostSetup.Add(new Line(P(len / 3, -5), P(len / 3, 5)), s.WallPrimarySideKey);
             var selection = blocks.Append(crossing).ToArray();
@@ -57,11 +58,21 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
 
             Assert.All(blocks, b => Assert.True(b.IsErased));
             var drawn = HostSetup.ModelSpaceIds().Select(HostSetup.Get<Entity>).ToList();
-            var lines = drawn.OfType<Line>().Where(l => l.ObjectId != crossing).ToDictionary(l => l.StartPoint.Y, l => l.Layer);
-            Assert.Equal(s.AutolayerPrefix + "12", lines[0]);
-            Assert.All(new[] { lines[4], lines[20], lines[24] }, l => Assert.Equal(s.WallsAutolayerName, l));
-            Assert.Equal(4, lines.Count);
-            Assert.Equal(new[] { "12", "7", "9" }, drawn.OfType<DBText>().Where(t => t.Layer == s.LabelsLayerName).Select(t => t.TextString));
+            double R(double v) => Math.Round(v, 6);
+            var lines = drawn.OfType<Line>().Where(l => l.ObjectId != crossing)
+                .Select(l => (l.Layer, R(l.StartPoint.X), R(l.StartPoint.Y), R(l.EndPoint.X), R(l.EndPoint.Y))).OrderBy(o => o.Item2).ThenBy(o => o.Item3);
+            // Each line stands where its block shows it.
+            Assert.Equal(new[]
+            {
+                (s.AutolayerPrefix + "12", 0.0, 0.0, len, 0.0),
+                (s.WallsAutolayerName, 0.0, 4.0, len / 2, 4.0),
+                (s.WallsAutolayerName, 176.0, 0.0, 176.0, len),
+                (s.WallsAutolayerName, 180.0, 0.0, 180.0, len / 2),
+            }, lines);
+            var labels = drawn.OfType<DBText>().Where(t => t.Layer == s.LabelsLayerName).ToList();
+            Assert.Equal(new[] { "12", "7", "9" }, labels.Select(t => t.TextString));
+            // The turned wall's name, 0.12 wide and 0.2 high at (1,22) in its block, is labelled from its centre.
+            Assert.Equal((178.1, 1.06, R(Math.PI / 2)), (R(labels[1].Position.X), R(labels[1].Position.Y), R(labels[1].Rotation)));
             var layers = HostSetup.Get<LayerTable>(Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.LayerTableId).Cast<ObjectId>()
                 .Select(HostSetup.Get<LayerTableRecord>).Select(l => l.Name);
             // "Blocks" and "Studs" held only the blocks and their lines: gone.

@@ -843,9 +843,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     }
                 }
 
-                //now we add all the line infos
+                //now we add all the line infos, moved from the definition to where the reference stands
                 foreach (var lineInfo in someInfos)
                 {
+                    TransformLineInfo(lineInfo, blockRef.BlockTransform);
                     output.LineInfos.Add(lineInfo);
                 }
 

@@ -597,14 +597,17 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                 continue;
                             }
 
-                            // Entities whose parent id resolves to a block reference are skipped,
-                            // so only entities not nested in a block are converted.
+                            // Entities whose parent id resolves to a dynamic block reference are
+                            // skipped, so only loose entities and those of plain blocks are converted.
                             Autodesk.AutoCAD.DatabaseServices.BlockReference parnt
                                 = BlockHelper.GetBlockReferenceFromObjId(trans, entity.parentBlockId, true, false);
                             if (parnt != null)
                             {
                                 continue;
                             }
+                            // A plain block's entities are read from its definition and moved to
+                            // where the reference stands.
+                            var blockTransform = BlockHelper.GetBlockReferenceFromObjId(trans, entity.parentBlockId, false, false)?.BlockTransform ?? Matrix3d.Identity;
 
                             if (entity.objectType == typeof(Line))
                             {
@@ -617,6 +620,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                         continue;
                                     }
                                     var lineI = LineToLineInfo(line);
+                                    TransformLineInfo(lineI, blockTransform);
                                     lineI.derivedFromId = entity.objectId;
                                     lineInfos.Add(lineI);
                                 }
@@ -635,6 +639,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                     var plLines = PolyLineToLineInfos(polyline, entity);
                                     foreach (var pl in plLines)
                                     {
+                                        TransformLineInfo(pl, blockTransform);
                                         lineInfos.Add(pl);
                                     }
                                 }
@@ -735,6 +740,17 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 ActivityHub.Instance.UpdateStatus(errMsg2);
             }
             return polyLines;
+        }
+        /// <summary>
+        /// Moves both ends of a line info by the given transform, such as a block reference's
+        /// BlockTransform for a line read from the block's definition.
+        /// </summary>
+        internal static void TransformLineInfo(LineInfo lineInfo, Matrix3d transform)
+        {
+            var start = lineInfo.StartPoint3d.TransformBy(transform);
+            var end = lineInfo.EndPoint3d.TransformBy(transform);
+            lineInfo.StartPoint = new Point2d(start.X, start.Y);
+            lineInfo.EndPoint = new Point2d(end.X, end.Y);
         }
         internal static LineInfo LineToLineInfo(Autodesk.AutoCAD.DatabaseServices.Line line)
         {

@@ -299,6 +299,17 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             geometricExtents = dbText.GeometricExtents;
                         }
 
+                        // Text read from a block's definition is moved to where the reference stands.
+                        var parentRef = BlockHelper.GetBlockReferenceFromObjId(acTrans, entityInfo.parentBlockId, false, false);
+                        if (parentRef != null && textPosition != null)
+                        {
+                            textPosition = textPosition.Value.TransformBy(parentRef.BlockTransform);
+                            textRotation += parentRef.Rotation;
+                            var extents = geometricExtents.Value;
+                            extents.TransformBy(parentRef.BlockTransform);
+                            geometricExtents = extents;
+                        }
+
                         // Entities that are neither MText nor DBText leave textToAdd empty, so
                         // they exit here without creating anything.
                         if (String.IsNullOrEmpty(textToAdd)) return;

@@ -52,7 +52,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
         /// <summary>
         /// Among the lines of ids and preserveIds, erases each line whose two ends both lie on
-        /// another kept line within tol: a duplicate, or a collinear piece that line covers.
+        /// another kept line of its layer within tol: a duplicate, or a collinear piece that line covers.
         /// Preserved lines are kept first and are never erased; then the longer lines are kept
         /// before the shorter ones they cover. Null, erased and non-line ids are skipped.
         /// </summary>
@@ -85,8 +85,9 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
         private static bool Covers(EntityInfo outer, EntityInfo inner, double tol)
         {
-            // A point line would hold every point that its own cross product cannot tell apart.
-            if (outer.OverallLength <= tol)
+            // Like OVERKILL, only lines that share their layer are merged. A point line would hold
+            // every point that its own cross product cannot tell apart.
+            if (outer.LayerId != inner.LayerId || outer.OverallLength <= tol)
             {
                 return false;
             }
