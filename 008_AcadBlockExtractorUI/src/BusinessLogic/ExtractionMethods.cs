@@ -290,8 +290,6 @@ namespace AcadBlockExtractor_UI.BusinessLogic
             }
         }
 
-        private readonly AcadBlockExtractor.Models.Setup.RloLayout.RloLayoutSettingsService _settingsService = new();
-
         public async Task<ProcessingResult> DoRloPrep()
         {
             var outcome = new ProcessingResult();
@@ -320,7 +318,8 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                 //========================================================
 
 
-                var outputdir = _settingsService.setupRloLayout.OutputFolderDirectory;
+                // The saved settings are read at each run, as the hub does for its own.
+                var outputdir = new AcadBlockExtractor.Models.Setup.RloLayout.RloLayoutSettingsService().setupRloLayout.OutputFolderDirectory;
 
                 // The "RLO" subfolder is made by plain string concatenation. If
                 // OutputFolderDirectory is empty, this becomes "\RLO", which is rooted at the

@@ -14,14 +14,10 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
     /// </summary>
     public partial class Vm_DataExtraction_Page
     {
-        private readonly ExtractionOutputSettingsService _settingsService;
         private ExtractionMethods _extractionMethods = new();
 
         public Vm_DataExtraction_Page()
         {
-            // This service holds its own settings object, so the folder used is whatever that
-            // instance read, not unsaved edits made on the settings page.
-            _settingsService = new ExtractionOutputSettingsService();
             // Initialize commands
             ClickCommand_DoExport = new RelayCommand(DoDataExtraction);
         }
@@ -36,7 +32,9 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
                 // while the work runs.
                 Window_Extract.Instance.Hide();
 
-                var _outputFolderPath = _settingsService.setupExtractionOutput.OutputFolderDirectory;
+                // The saved settings are read at each run, so a folder saved on the settings page
+                // is used at once; unsaved edits there are not.
+                var _outputFolderPath = new ExtractionOutputSettingsService().setupExtractionOutput.OutputFolderDirectory;
 
                 // "Form Board" is passed as a fixed argument; every run from this page uses it.
                 await _extractionMethods.DoAcadDBlockDataExtraction(_outputFolderPath, "Form Board");

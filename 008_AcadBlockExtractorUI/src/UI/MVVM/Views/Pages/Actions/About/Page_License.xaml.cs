@@ -1,3 +1,5 @@
+using AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About;
+using Microsoft.Extensions.DependencyInjection;
 using AcadBlockExtractor_UI.UI.MVVM.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,6 +17,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Pages.Actions.About
         /// </summary>
         public Page_License()
         {
+            InitializeComponent();
+            DataContext = App.ServiceProvider.GetRequiredService<Vm_About>();
         }
         #endregion //END Constructor
     }
