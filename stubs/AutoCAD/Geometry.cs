@@ -102,9 +102,7 @@ namespace Autodesk.AutoCAD.Geometry
         public void TransformBy(Matrix3d m)
         {
             Point3d a = MinPoint, b = MaxPoint;
-            var pts = new[] { a.X, b.X }.SelectMany(x => new[] { a.Y, b.Y }.SelectMany(y => new[] { a.Z, b.Z }.Select(z => new Point3d(x, y, z).TransformBy(m)))).ToList();
-            MinPoint = new Point3d(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z));
-            MaxPoint = new Point3d(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z));
+            this = DatabaseServices.Entity.Box(new[] { a.X, b.X }.SelectMany(x => new[] { a.Y, b.Y }.SelectMany(y => new[] { a.Z, b.Z }.Select(z => new Point3d(x, y, z).TransformBy(m))))).Value;
         }
         public void AddExtents(Extents3d src)
         {

@@ -600,14 +600,14 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             // Entities whose parent id resolves to a dynamic block reference are
                             // skipped, so only loose entities and those of plain blocks are converted.
                             Autodesk.AutoCAD.DatabaseServices.BlockReference parnt
-                                = BlockHelper.GetBlockReferenceFromObjId(trans, entity.parentBlockId, true, false);
-                            if (parnt != null)
+                                = BlockHelper.GetBlockReferenceFromObjId(trans, entity.parentBlockId, false, false);
+                            if (parnt != null && parnt.IsDynamicBlock)
                             {
                                 continue;
                             }
                             // A plain block's entities are read from its definition and moved to
                             // where the reference stands.
-                            var blockTransform = BlockHelper.GetBlockReferenceFromObjId(trans, entity.parentBlockId, false, false)?.BlockTransform ?? Matrix3d.Identity;
+                            var blockTransform = parnt?.BlockTransform ?? Matrix3d.Identity;
 
                             if (entity.objectType == typeof(Line))
                             {
