@@ -60,10 +60,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (ExtensionDictionary.IsNull) S(Db.Add(new DBDictionary(), ObjectId), nameof(ExtensionDictionary));
         }
-        /// <summary>Opens for write in the top transaction; an object already open for write stays as it is.</summary>
+        /// <summary>Opens for write in the top transaction; an object already open for write throws, as does an entity on a locked layer.</summary>
         public void UpgradeOpen()
         {
-            if (IsWriteEnabled) return;
+            if (IsWriteEnabled) throw new InvalidOperationException("eWasOpenForWrite");
+            OnLockedLayer();
             IsWriteEnabled = true;
             Db?.TransactionManager.TopTransaction?.Written.Add(this);
         }
@@ -85,6 +86,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             c.IsWriteEnabled = false;
             c.P = CopyState(map);
             return c;
+        }
+        internal void OnLockedLayer()
+        {
+            if (this is Entity e && !e.LayerId.IsNull && ((LayerTableRecord)e.LayerId.O).IsLocked) throw new InvalidOperationException("eOnLockedLayer");
         }
         internal T G<T>(T def, [CallerMemberName] string name = null) => P.TryGetValue(name, out var v) ? (T)v : def;
         internal void S(object value, [CallerMemberName] string name = null) { Touch(); P[name] = value; }
@@ -206,7 +211,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal readonly List<DBObject> New = new List<DBObject>(), Written = new List<DBObject>();
         internal Transaction(TransactionManager manager) { tm = manager; }
 
-        /// <summary>Always the same instance for an id; a null, unknown or erased id throws.</summary>
+        /// <summary>Always the same instance for an id; a null, unknown or erased id throws, as does opening an entity on a locked layer for write.</summary>
         public DBObject GetObject(ObjectId id, OpenMode mode)
         {
             if (id.IsNull) throw new InvalidOperationException("eNullObjectId");
@@ -215,6 +220,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (o.IsErased) throw new InvalidOperationException("eWasErased");
             if (mode == OpenMode.ForWrite && !o.IsWriteEnabled)
             {
+                o.OnLockedLayer();
                 o.IsWriteEnabled = true;
                 Written.Add(o);
             }
