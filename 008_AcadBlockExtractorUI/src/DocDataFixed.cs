@@ -46,7 +46,7 @@ namespace AcadBlockExtractor_UI
                         if (de.Value.ObjectClass.DxfName == "XRECORD")
                         {
                             var xrec = (Xrecord)tr.GetObject(de.Value, OpenMode.ForRead);
-                            var data = xrec.Data; // ResultBuffer with typed pairs
+                            using var data = xrec.Data; // ResultBuffer with typed pairs
                             if (data != null)
                             {
                                 var it = data.GetEnumerator();
@@ -127,7 +127,7 @@ namespace AcadBlockExtractor_UI
                         if (xDict.Contains(rn))
                         {
                             var xrec = (Xrecord)tr.GetObject(xDict.GetAt(rn), OpenMode.ForRead);
-                            notes = FirstStringFromResultBuffer(xrec?.Data);
+                            using (var data = xrec?.Data) notes = FirstStringFromResultBuffer(data);
                             // A keyed Xrecord holding only empty or whitespace strings does not
                             // end the search; the scan goes on.
                             if (!string.IsNullOrEmpty(notes)) { tr.Commit(); return true; }
@@ -139,7 +139,7 @@ namespace AcadBlockExtractor_UI
                     {
                         if (de.Value.ObjectClass.DxfName != "XRECORD") continue;
                         var xrec = (Xrecord)tr.GetObject(de.Value, OpenMode.ForRead);
-                        notes = FirstStringFromResultBuffer(xrec?.Data);
+                        using (var data = xrec?.Data) notes = FirstStringFromResultBuffer(data);
                         if (!string.IsNullOrEmpty(notes)) { tr.Commit(); return true; }
                     }
                 }
@@ -171,9 +171,9 @@ namespace AcadBlockExtractor_UI
 
             using (var tr = doc.TransactionManager.StartTransaction())
             {
-                // The entity is already opened for write, so the UpgradeOpen below has no need to
-                // raise the access level.
-                var ent = (Entity)tr.GetObject(entId, OpenMode.ForWrite);
+                // The entity is opened for read; the UpgradeOpen below raises it to write only when
+                // its extension dictionary has to be created.
+                var ent = (Entity)tr.GetObject(entId, OpenMode.ForRead);
 
                 if (ent.ExtensionDictionary.IsNull)
                 {

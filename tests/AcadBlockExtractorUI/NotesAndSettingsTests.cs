@@ -86,6 +86,16 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractorUI
             }, HostSetup.Messages);
         }
 
+        [Fact]
+        public void SetNotesViaXrecord_OnAnEntityWithoutADictionary_WritesNotesThatTryGetNotesReads()
+        {
+            HostSetup.NewDocument();
+            var circle = HostSetup.Add(new Circle { Radius = 1 });
+            DocDataFixed.SetNotesViaXrecord(circle, "Anchor bolts");
+            Assert.True(DocDataFixed.TryGetNotes(circle, out var notes));
+            Assert.Equal("Anchor bolts", notes);
+        }
+
         /// <summary>
         /// A setting saved by one instance is read by a new one; with the file gone, a new instance
         /// writes it with the defaults. The user's file is put back as it was.
