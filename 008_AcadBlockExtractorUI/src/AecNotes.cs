@@ -121,7 +121,7 @@ namespace AcadBlockExtractor_UI
                     if (prop != null && prop.CanWrite) break;
                 }
 
-                if (prop == null)
+                if (prop == null || !prop.CanWrite)
                 {
                     ed.WriteMessage("\nCould not find a writable string property (tried Text/Note/Contents).");
                     return;

@@ -100,8 +100,6 @@ namespace AcadBlockExtractor_UI
         
         protected override void OnStartup(StartupEventArgs e)
         {
-            base.OnStartup(e);
-
             try
             {
                 // The host process's entry assembly is not this add-in. Relative pack URIs for

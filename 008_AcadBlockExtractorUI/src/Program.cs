@@ -6,6 +6,7 @@ using System.Windows;
 using AcadBlockExtractor_UI.Helpers;
 using AcadBlockExtractor.BusinessLogic;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 
 namespace AcadBlockExtractor_UI
 {
@@ -30,14 +31,15 @@ namespace AcadBlockExtractor_UI
            
             try
             {
+                // This lets dependencies load from the add-in's own folder. It is attached before
+                // the tasks start, as they load those dependencies.
+                AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
+
                 // Both tasks are fire-and-forget. Their failures are reported inside them, not
                 // here.
                 Task.Run(() => StartWpfApp());
 
                 Task.Run(() => WaitForRibbonInitialization());
-                
-                // This lets dependencies load from the add-in's own folder.
-                AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
             }
             catch (Exception e)
             {

@@ -321,9 +321,17 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                 // The saved settings are read at each run, as the hub does for its own.
                 var outputdir = new AcadBlockExtractor.Models.Setup.RloLayout.RloLayoutSettingsService().setupRloLayout.OutputFolderDirectory;
 
-                // The "RLO" subfolder is made by plain string concatenation. If
-                // OutputFolderDirectory is empty, this becomes "\RLO", which is rooted at the
-                // current drive.
+                // The "RLO" subfolder is made by plain string concatenation, so an empty
+                // OutputFolderDirectory, which would give "\RLO" at the current drive's root, stops
+                // the run.
+                if (string.IsNullOrEmpty(outputdir))
+                {
+                    windowHelper.ShowCenteredMessageBox("Attention!",
+                                                        "Please check your file output destination path in RLO settings.",
+                                                         System.Windows.Forms.MessageBoxButtons.OK);
+                    return outcome;
+                }
+
                 var outfolder = outputdir + "\\RLO";
 
                 if (!Directory.Exists(outfolder))
@@ -623,14 +631,9 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                             return processingResult1;
                         }
 
+                        // The caller joins and shows the returned messages.
                         if (processingResult1.ErrorMessages.Count > 0)
                         {
-                            string errorMsg = string.Join("\n", processingResult1.ErrorMessages);
-
-                            // The joined text is added back to the same list it was built from.
-                            // The returned result then holds every message twice, once on its own
-                            // and once in the combined text.
-                            processingResult1.ErrorMessages.Add(errorMsg);
                             return processingResult1;
                         }
                         outcome.Messages.Add("Action: Generate Tag Id's:  " + processingResult1.SuccessText);
@@ -663,9 +666,6 @@ namespace AcadBlockExtractor_UI.BusinessLogic
 
                     if (processingResult.ErrorMessages.Count > 0)
                     {
-                        string errorMsg = string.Join("\n", processingResult.ErrorMessages);
-
-                        processingResult.ErrorMessages.Add(errorMsg);
                         return processingResult;
                     }
                     outcome.Messages.Add("Add Tables To Drawing:  " + processingResult.SuccessText);
@@ -686,9 +686,6 @@ namespace AcadBlockExtractor_UI.BusinessLogic
 
                         if (processingResult.ErrorMessages.Count > 0)
                         {
-                            string errorMsg = string.Join("\n", processingResult.ErrorMessages);
-
-                            processingResult.ErrorMessages.Add(errorMsg);
                             return processingResult;
                         }
                         outcome.Messages.Add("Extract & Export:  " + processingResult.SuccessText);

@@ -52,7 +52,7 @@ internal class IconHelper
 				{
 					// The image is re-encoded as PNG into a second stream, so the BitmapImage does
 					// not depend on the source format or on mStream.
-					System.Drawing.Image im = System.Drawing.Image.FromStream(mStream);
+					using System.Drawing.Image im = System.Drawing.Image.FromStream(mStream);
 					im.Save(memory, ImageFormat.Png);
 					memory.Seek(0, SeekOrigin.Begin);
 
@@ -117,8 +117,9 @@ internal class IconHelper
 				outStream.Seek(0, SeekOrigin.Begin);
 
 				// GDI+ keeps reading from its source stream, and this one is disposed when the
-				// method returns.
-				var bitmap = (Bitmap)System.Drawing.Image.FromStream(outStream);
+				// method returns, so the image is copied into a bitmap of its own.
+				using var png = System.Drawing.Image.FromStream(outStream);
+				var bitmap = new Bitmap(png);
 				return bitmap;
 			}
 		}

@@ -23,8 +23,9 @@ namespace AcadBlockExtractor_UI.Helpers
                 // handler can use it.
                 var h = Application.MainWindow.Handle;
 
-                // Create a new Form (dialog) with no border and taskbar
-                Form acadWindow = new Form
+                // Create a new Form (dialog) with no border and taskbar; it is disposed when the
+                // message box has closed.
+                using Form acadWindow = new Form
                 {
                     StartPosition = FormStartPosition.Manual,
                     TopMost = true,

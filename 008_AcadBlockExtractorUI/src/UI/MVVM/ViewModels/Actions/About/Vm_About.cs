@@ -219,6 +219,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
                 Window_About.Instance.Hide();
                 appSettingsService.setup_App.AcceptedUseTerms = true;
                 appSettingsService.SaveAppSettings();
+                OnPropertyChanged(nameof(ShowAccTermsButton));
+                OnPropertyChanged(nameof(UaccGreeting));
 
                 MessageBox.Show("Thank You.  Welcome To WelraTix!");
 

@@ -111,7 +111,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
             }
         }
 
-        private Visibility _isBlockSelected = Visibility.Visible;
+        private Visibility _isBlockSelected = Visibility.Hidden;
 
         public Visibility IsBlockSelected
         {
