@@ -283,7 +283,7 @@ namespace GeometryHelper
                 double angle2 = Slope2Degrees(slope2);
 
                 if (Math.Round(Math.Abs(angle1 - angle2), 1) == 90) return true;
-                if ((angle1 * angle2) == -1) return true;
+                if ((slope1 * slope2) == -1) return true;
 
                 return false;
             }
@@ -790,6 +790,8 @@ namespace GeometryHelper
                 // Calculate the slopes of both sides
                 double slope1 = GetSlope(new PlotPoint() { X = polygonSide1.PointA.X, Y = polygonSide1.PointA.Y }, new PlotPoint() { X = polygonSide1.PointB.X, Y = polygonSide1.PointB.Y });
                 double slope2 = GetSlope(new PlotPoint() { X = polygonSide2.PointA.X, Y = polygonSide2.PointA.Y }, new PlotPoint() { X = polygonSide2.PointB.X, Y = polygonSide2.PointB.Y });
+                // Two vertical sides have infinite slopes, which cannot be subtracted
+                if (double.IsInfinity(slope1) && double.IsInfinity(slope2)) return true;
                 // Check if the slopes are approximately equal, indicating parallel sides
                 return Math.Abs(slope1 - slope2) < tolerance;
             }
@@ -975,8 +977,8 @@ namespace GeometryHelper
         /// Treats each point as a filled span from X to Y and rounds the ends to whole numbers. It
         /// adds (0,0) and (highboundary, highboundary) as end markers and clamps values into the
         /// boundaries. Each gap comes back as a point with X the gap start and Y the gap end.
-        /// Worked example: boundaries 0 and 100 with spans (10,20) and (50,60) give gaps (20,50)
-        /// and (60,100). Null or empty input gives null.
+        /// Worked example: boundaries 0 and 100 with spans (10,20) and (50,60) give gaps (0,10),
+        /// (20,50) and (60,100). Null or empty input gives null.
         /// </summary>
         public List<PlotPoint> FindGapSegments(List<PlotPoint> filledSegments, double lowboundary, double highboundary)
         {
@@ -1024,12 +1026,13 @@ namespace GeometryHelper
                 for (int i = 0; i < validPts.Count - 1; i++)
                 {
                     var datapoint = validPts[i];
-                    // For each span end, the first span in X order that starts at or after it
-                    // closes the gap. A span that starts exactly where the previous one ends gives
-                    // a difference of 0 and no gap.
+                    // For each span end, the first other span in X order that starts at or after
+                    // it closes the gap. A span that starts exactly where the previous one ends
+                    // gives a difference of 0 and no gap; an end inside another span starts none.
                     double xo = datapoint.Y;
+                    if (validPts.Any(v => v.X < xo && v.Y > xo)) continue;
                     var gtPts = (from x in validPts
-                                 where (x.X >= xo)
+                                 where (x.X >= xo) && x != datapoint
                                  select x).ToList();
 
                     if (gtPts == null) continue;
@@ -1321,7 +1324,7 @@ namespace GeometryHelper
                 }
                 else
                 {
-                    if (left_angles_min > right_angles_min)
+                    if (left_angles_min < right_angles_min)
                     {
                         dataPoints = FlipHorizontally(dataPoints);
                     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GeometryHelper;
 using GeometryHelper.Models;
@@ -39,6 +40,32 @@ namespace AcadBlockExtractor.Tests.Libraries
             Assert.False(GeometryHelp.IsPointInPolygon(lShape.Take(2).ToList(), p));
             Assert.False(GeometryHelp.IsPointInPolygon(null, p));
             Assert.False(GeometryHelp.IsPointInPolygon(lShape, null));
+        }
+
+        private readonly GeometryHelp help = new GeometryHelp();
+
+        [Fact]
+        public void AreSidesParallel_VerticalSidesAreParallel()
+        {
+            var sides = help.GetPolygonSides(new List<PlotPoint> { new PlotPoint(0, 0), new PlotPoint(10, 0), new PlotPoint(10, 5), new PlotPoint(0, 5) });
+            Assert.True(help.AreSidesParallel(sides[1], sides[3])); // right and left sides, drawn in opposite directions
+            Assert.False(help.AreSidesParallel(sides[0], sides[1]));
+        }
+
+        [Fact]
+        public void FindGapSegments_NoGapInsideALongerSpan()
+        {
+            var gaps = help.FindGapSegments(new List<PlotPoint> { new PlotPoint(10, 50), new PlotPoint(20, 30) }, 0, 100);
+            Assert.Equal("0,10 50,100", string.Join(" ", gaps.Select(g => g.X + "," + g.Y)));
+        }
+
+        [Fact]
+        public void RotatePolygonToGreatestAngle_LeftFlagChoosesTheSide()
+        {
+            // A trapezoid with a slope 1 end on the left and a slope -2 end on the right.
+            List<PlotPoint> trapezoid() => new List<PlotPoint> { new PlotPoint(0, 0), new PlotPoint(10, 0), new PlotPoint(9, 2), new PlotPoint(2, 2) };
+            Assert.Equal(new double[] { 0, 10, 9, 2 }, help.RotatePolygonToGreatestAngle(trapezoid(), true).Select(p => p.X));
+            Assert.Equal(new double[] { 10, 0, 1, 8 }, help.RotatePolygonToGreatestAngle(trapezoid(), false).Select(p => p.X));
         }
     }
 }

@@ -36,7 +36,7 @@ namespace GeometryHelper.UnitTests
                 {
                     var t = geometryHelp.PointOnLineSegment(start, end, p, 0.000001, true);
                     // Each point gets one result line, in the same order as the points array.
-                    res.Add(string.Format("{0} is on segment: {1}", p, t));
+                    res.Add(string.Format("({0}, {1}) is on segment: {2}", p.X, p.Y, t));
                 }
 
 
