@@ -185,13 +185,12 @@ namespace NumberHelper
                 strVal = strVal.Trim();
                 nFinalVal = alternatetozero;
 
-                // VBVal joins all digit runs in the text, so "a12b3" becomes 123 here rather than
-                // 12.
+                // VBVal joins all digit runs before any decimal point in the text, so "a12b3"
+                // becomes 123 here rather than 12, and "12.5" becomes 12.
                 var retval = VBVal(strVal);
-                // A long outside int range makes this explicit cast throw an OverflowException
-                // only in a checked context; by default the high bits are dropped and a wrapped
-                // value is returned.
-                var retint = retval != null ? (int?)retval : null;
+                // A long outside int range makes this checked cast throw an OverflowException, and
+                // the catch returns alternatetozero.
+                var retint = retval != null ? checked((int?)retval) : null;
                 nFinalVal = retint != null ? retint.Value : alternatetozero;
 
 
@@ -613,9 +612,10 @@ namespace NumberHelper
         public long? VBVal(string sInput)
         {
             string result = string.Empty;
-            // Concatenates every digit run in order, so "1-16" yields "1" then "-16", giving
-            // "1-16", which fails IsNumeric and returns null rather than 116; "1 16" yields "116".
-            foreach (Match match in Regex.Matches(sInput, @"-?[0-9]\d*"))
+            // Concatenates every digit run before any decimal point in order, so "1-16" yields "1"
+            // then "-16", giving "1-16", which fails IsNumeric and returns null rather than 116;
+            // "1 16" yields "116" and "12.5" yields "12".
+            foreach (Match match in Regex.Matches(sInput.Split('.')[0], @"-?[0-9]\d*"))
             {
                 result = result + match;
             }

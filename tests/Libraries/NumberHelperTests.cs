@@ -25,6 +25,7 @@ namespace AcadBlockExtractor.Tests.Libraries
             Assert.Equal(1.23, help.NumberString2Double("1.23456", 2));
             Assert.Null(help.NumberString2Double("x"));
             Assert.Equal(123, help.EnsureIntOrZero("a12b3"));
+            Assert.Equal(12, help.EnsureIntOrZero("12.5"));
             Assert.Equal(9, help.EnsureIntOrZero("abc", 9));
             Assert.Equal(116L, help.VBVal("1 16"));
             Assert.Equal(12.0, help.ExtractDoubleFromText("profit 12 this year, up from 6"));
