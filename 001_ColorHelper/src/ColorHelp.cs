@@ -12,13 +12,14 @@ namespace ColorHelper
         public const string CompletedColorHtml = "#32CD32";
         public const string TranparentColorHtml = "#00FFFFFF";
 
+        private static Random rd = new Random();
+
         public string GenerateRandomHtmlColor(int alpha = 50,int min=120,int max=230)
         {
             try
             {
-                // A fresh Random is seeded from the clock, so calls made in quick succession can
-                // repeat colors. Next excludes max, so channels fall in min..max-1.
-                Random rd = new Random();
+                // One Random is shared by all calls, so calls made in quick succession still
+                // differ. Next excludes max, so channels fall in min..max-1.
                 int r = rd.Next(min, max);
                 int g = rd.Next(min, max);
                 int b = rd.Next(min, max);
@@ -54,7 +55,7 @@ namespace ColorHelper
         /// Up to 0 gives Transparent, up to 50 gives Violet, above 50 gives DodgerBlue, and 100 or
         /// more gives a fixed green.
         /// </summary>
-        public Color GetStatusColor(double percent,int alpha=0)
+        public Color GetStatusColor(double percent,int alpha=255)
         {
             try
             {

@@ -47,5 +47,11 @@ namespace AcadBlockExtractor.Tests.Libraries
             Assert.Equal(Color.Red.ToArgb(), help.HexStringToRgbColor("Red").ToArgb());
             Assert.Equal(Color.Transparent, help.HexStringToRgbColor("not a colour"));
         }
+
+        [Fact]
+        public void GetStatusColor_IsOpaqueByDefault()
+        {
+            Assert.Equal(Color.DodgerBlue.ToArgb(), help.GetStatusColor(60).ToArgb());
+        }
     }
 }
