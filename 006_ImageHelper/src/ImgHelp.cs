@@ -70,8 +70,9 @@ namespace ImageHelper
 
                 if (imageFormat == null)
                 {
-                    // With no format given, the image is saved in the format it was loaded from.
-                    imageFormat = image.RawFormat;
+                    // With no format given, the image is saved in the format it was loaded from; a
+                    // bitmap made in memory has no encoder for its format and is saved as PNG.
+                    imageFormat = image.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.MemoryBmp) ? System.Drawing.Imaging.ImageFormat.Png : image.RawFormat;
                 }
 
                 using (var memoryStream = new MemoryStream())
