@@ -24,8 +24,7 @@ namespace EzxLib
     public class EzxR
     {
         /// <summary>
-        /// Every reader in this class decodes input as Latin-1, and OutputFullXmlFile reads the
-        /// serialized output back with it.
+        /// Every import reader in this class decodes input as Latin-1.
         /// </summary>
         private const string IsoDef = "ISO-8859-1";
         private GeometryHelp geometryHelp = new GeometryHelp();
@@ -44,8 +43,9 @@ namespace EzxLib
         {
             try
             {
-                // The previous result object is reused, so jobs and cut runs from the last import
-                // are cleared first.
+                // The previous result object is reused, so its success flag, jobs and cut runs from
+                // the last import are cleared first.
+                _importResult.ImportSuccess = false;
                 _importResult.EzxJobs.Clear();
                 if (_importResult.CutRuns != null && _importResult.CutRuns.CutRun != null && _importResult.CutRuns.CutRun.Any())
                 {
@@ -56,12 +56,15 @@ namespace EzxLib
                 // appends to this shared list.
                 _ezxParts.Clear();
 
-                // Both null means there is nothing to read. A stream with a null filepaths array
-                // still reaches the Length check below, which throws and is caught, so the method
-                // returns null.
+                // Both null means there is nothing to read. A stream with a null filepaths array is
+                // read once, with no file name.
                 if (filepaths == null && stream == null)
                 {
                     return _importResult;
+                }
+                if (filepaths == null)
+                {
+                    filepaths = new string[] { null };
                 }
                 if (filepaths.Length == 0)
                 {
@@ -83,8 +86,7 @@ namespace EzxLib
                 // After importing all files.
                 if (_importResult.EzxJobs.Count == 0)
                 {
-                    // ImportSuccess is not set here, so it keeps its previous value on the shared
-                    // result.
+                    // ImportSuccess stays false, as cleared above.
                     _importResult.ImportResponse = "No job data detected";
                     return _importResult;
                 }
@@ -104,8 +106,8 @@ namespace EzxLib
         /// </summary>
         private static ImportResult _importResult = new ImportResult();
         /// <summary>
-        /// Parts from all files in one ImportEzx call build up here, so later files are grouped
-        /// together with the parts of earlier ones.
+        /// Parts of the file being imported. ImportFile clears it before each file, so every file
+        /// is grouped into jobs on its own.
         /// </summary>
         private static List<EzxPart> _ezxParts = new List<EzxPart>();
         /// <summary>
@@ -116,12 +118,7 @@ namespace EzxLib
         {
             try
             {
-                // An empty path returns even when a stream is given, so stream imports still need
-                // a non-empty name to be read.
-                if (string.IsNullOrEmpty(filepath))
-                {
-                    return;
-                }
+                // An empty path is read only when a stream is given.
                 if (stream == null && string.IsNullOrEmpty(filepath))
                 {
                     return;
@@ -131,6 +128,9 @@ namespace EzxLib
                 // example "Wall7.ezx" gives "Wall7".
                 var filename = Path.GetFileName(filepath);
                 var jobNameFromFileName = Path.GetFileNameWithoutExtension(filepath);
+
+                // Parts of an earlier file were turned into jobs already.
+                _ezxParts.Clear();
 
                 // The three formats are tried in order: BellaTroData root, then a bare EzxPart
                 // array, then the EzxArray wrapper. The first one that yields parts wins.
@@ -238,8 +238,10 @@ namespace EzxLib
                             var length = (double)overallELevationDims.Y;
                             length = this.numHelp.Round2NearestFracInch(length, FractionalPrecision);
 
+                            this.Add3dDims2Parts(parts);
                             // Part IDs are assigned after sorting, but the IDs themselves come
-                            // from the material, type and length groups, not from position.
+                            // from the material, type and length groups, not from position, so the
+                            // lengths are worked out first.
                             if (bellaTroData != null && bellaTroData.EzxParameters.IsFromEzxSkpPlugin)
                             {
                                 this.AddPartIds(parts);
@@ -253,7 +255,6 @@ namespace EzxLib
                             var depth = (double)overallPlanviewDims.X;
                             depth = this.numHelp.Round2NearestFracInch(depth, FractionalPrecision);
 
-                            this.Add3dDims2Parts(parts);
                             var structure = new EzxStructure()
                             {
                                 Name = strucname,
@@ -303,8 +304,8 @@ namespace EzxLib
             {
                 var materials = ezxParts.Select(s => s.MaterialName).Distinct().ToArray();
                 // The counter is bumped before it is used, so the first group gets
-                // NumToLetters(2), not 1.
-                var tcounInt = 1;
+                // NumToLetters(0), "A".
+                var tcounInt = -1;
                 foreach (var mat in materials)
                 {
                     var partsinmat = ezxParts.Where(w => w.MaterialName == mat).ToArray();
@@ -371,11 +372,10 @@ namespace EzxLib
                 var minYVal = ezxParts.SelectMany(sm => sm.PlanviewPoints).Min(m => m.Y);
                 var maxYVal = ezxParts.SelectMany(sm => sm.PlanviewPoints).Max(m => m.Y);
 
-                // Both flags can never be true together, so correct is always false and every part
-                // is shifted and negated.
+                // Points all above or all below 0 are taken as correct and left as they are.
                 var minyAbv0 = minYVal > 0 && maxYVal > 0;
                 var maxyBel0 = minYVal < 0 && maxYVal < 0;
-                var correct = minyAbv0 && maxyBel0;
+                var correct = minyAbv0 || maxyBel0;
                 foreach (var ezxPart in ezxParts)
                 {
                     if (!correct)
@@ -686,8 +686,8 @@ namespace EzxLib
 
                 using (var memoryStream = new MemoryStream())
                 {
-                    // The writer uses StreamWriter's default UTF-8 encoding, but OutputFullXmlFile
-                    // reads it back with Latin-1.
+                    // The writer uses StreamWriter's default UTF-8 encoding, as the XML declaration
+                    // it writes says, and OutputFullXmlFile reads it back with it.
                     StreamWriter writer = new StreamWriter(memoryStream);
 
                     var eData = new BellaTroData()
@@ -711,8 +711,8 @@ namespace EzxLib
                     if (!string.IsNullOrEmpty(result))
                     {
                         exportRes.Success = true;
-                        // ASCII encoding turns any non-ASCII character in the XML into "?".
-                        var bytes = Encoding.ASCII.GetBytes(result);
+                        // UTF-8, the file's encoding; ASCII content gives the same bytes as ASCII.
+                        var bytes = Encoding.UTF8.GetBytes(result);
                         exportRes.EzxData = bytes;
                     }
                 }
@@ -737,7 +737,7 @@ namespace EzxLib
             {
                 memoryStream.Seek(0, SeekOrigin.Begin);
 
-                using (var reader = new StreamReader(memoryStream, Encoding.GetEncoding(IsoDef)))
+                using (var reader = new StreamReader(memoryStream, Encoding.UTF8))
                 {
                     // The document is reloaded so the saved file and the returned text both come
                     // from the same XDocument.
