@@ -56,15 +56,12 @@ namespace EzxLib
                 // appends to this shared list.
                 _ezxParts.Clear();
 
-                // Both null means there is nothing to read. A stream with a null filepaths array is
-                // read once, with no file name.
+                // Both null means there is nothing to read. A stream with a null filepaths array
+                // still reaches the Length check below, which throws and is caught, so the method
+                // returns null.
                 if (filepaths == null && stream == null)
                 {
                     return _importResult;
-                }
-                if (filepaths == null)
-                {
-                    filepaths = new string[] { null };
                 }
                 if (filepaths.Length == 0)
                 {
@@ -118,7 +115,12 @@ namespace EzxLib
         {
             try
             {
-                // An empty path is read only when a stream is given.
+                // An empty path returns even when a stream is given, so stream imports still need
+                // a non-empty name to be read.
+                if (string.IsNullOrEmpty(filepath))
+                {
+                    return;
+                }
                 if (stream == null && string.IsNullOrEmpty(filepath))
                 {
                     return;
