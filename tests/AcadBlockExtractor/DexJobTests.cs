@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using AcadBlockExtractor.BusinessLogic;
@@ -130,7 +131,7 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
         public async Task EzxExporter_WritesTheEzxFileForTheSelection()
         {
             await Persist();
-            var result = await new EzxExporter().OutputEzxFileAsync(Active.Database, ids, folder, "Job", "Form Board");
+            var result = await new EzxExporter().OutputEzxFileAsync(Active.Database, ids, folder, "Job", false, "Form Board");
 
             Assert.True(result.Success, result.ErrorMessageText);
             BellaTroData ezx;
@@ -139,6 +140,13 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             Assert.Equal(new[] { "Stud 2x4 96 -3.5", "Stud 2x4 96 -3.5", "Stud 2x4 92.625 -3.5", "Stud 2x4 1.5 -3.5", "Plate 2x6 48 -6", "Plate 2x6 48 -6" },
                 ezx.ArrayOfEzxPart.Select(p => $"{p.PartTypeName} {p.MaterialName} {p.ElevationPoints.Max(e => e.X) - p.ElevationPoints.Min(e => e.X)} {p.PlanviewPoints.Min(e => e.Y)}"));
             Assert.All(ezx.ArrayOfEzxPart, p => Assert.Equal(("Job", "1"), (p.JobName, p.StructureName)));
+
+            // Asked to use part ids for structure names, each part is named after its own id.
+            Hub<LabelsHelper>().NumberClockwise(Active.Database, blocks["E"], ids);
+            Assert.True((await new EzxExporter().OutputEzxFileAsync(Active.Database, ids, folder, "ById", true, "Form Board")).Success);
+            using (var fs = File.OpenRead(Path.Combine(folder, "ById.ezx")))
+                ezx = (BellaTroData)new XmlSerializer(typeof(BellaTroData)).Deserialize(fs);
+            Assert.Equal(new[] { "P01", "P02", "S01", "S02", "S03", "S04" }, ezx.ArrayOfEzxPart.Select(p => p.StructureName).OrderBy(o => o));
         }
 
         [Fact]
@@ -177,6 +185,67 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             Assert.Equal(new[] { true, false }, new ExtractionOutputSettingsService().setupExtractionOutput.CustomBlockInfos.Select(c => c.Enabled));
             var parts = (BuildPart[])(await new BuildPartHelper().GetBuildPartsAsync(Active.Database, ids, "Form Board")).Content;
             Assert.Equal(new[] { "S01", "S02", "S03", "S04" }, parts.Select(p => p.PartId).OrderBy(o => o));
+
+            // A settings file holding null: a new service persists the names onto its defaults.
+            File.WriteAllText(SettingsFile, "null");
+            var blockInfos = BlockHelper.GetBlockInfos(EntityHelper.GetEntityInfos(true, typeof(BlockReference), ids)).ToArray();
+            Assert.Equal(new[] { "Stud", "Plate" }, (await new ExtractionOutputSettingsService().PersistBlockNamesToCustomBlockInfos(blockInfos)).Select(c => c.BlockName));
+        }
+
+        static BuildPart Part(string id, params (double X, double Y)[] outline)
+        {
+            var part = new BuildPart { PartId = id, IsCutable = true, BlockInfo = new BlockInfo() };
+            part.BlockInfo.BoundaryPoints.AddRange(outline.Select(p => new PlotPoint_Cm(p.X, p.Y)));
+            return part;
+        }
+
+        [Fact]
+        public void BuildPart_TurnedRectangleFindsItsOtherSideAndEnd_OverlappingMarksLeaveNoFalseGap()
+        {
+            // 10 x 2 turned 30°, its far corner 0.0001 off.
+            var turned = Part("T", (0, 0), (8.6603, 5), (7.6602, 6.7321), (-1, 1.7321));
+            Assert.Equal(new[] { 7.6602, -1 }, turned.SecondarySide.EndPoints.Select(p => p.X).OrderByDescending(x => x));
+            Assert.Equal(new[] { 8.6603, 7.6602 }, turned.SecondaryEnd.EndPoints.Select(p => p.X).OrderByDescending(x => x));
+
+            // Marks 8 to 12 and 9 to 13 along a 50 long part.
+            var part = Part("P", (0, 0), (50, 0), (50, 1.5), (0, 1.5));
+            part.AttachedInfos_Primary.Add(new AttachmentInfo { FixedDistToCenter = 10, FixedWidth = 4 });
+            part.AttachedInfos_Primary.Add(new AttachmentInfo { FixedDistToCenter = 11, FixedWidth = 4 });
+            Assert.Equal(new[] { (0.0, 8.0), (13.0, 50.0) }, part.OpenMarkSpace.Select(s => (s.EndPoints[0].X, s.EndPoints[1].X)));
+        }
+
+        [Fact]
+        public async Task ConnectionLabels_EachNudgedTowardTheMiddleOfItsOwnPart()
+        {
+            // A 96 long part meets a 48 long one at 60 along the first and 30 along the second.
+            var parts = new[] { Part("A", (0, 0), (96, 0), (96, 1.5), (0, 1.5)), Part("B", (0, 0), (48, 0), (48, 1.5), (0, 1.5)) };
+            var joint = new[] { new PlotPoint_Cm(5, 5), new PlotPoint_Cm(5, 6.5) };
+            parts[0].AttachedInfos_Primary.Add(new AttachmentInfo { FixedDistToCenter = 60, IntersectionPoints = joint });
+            parts[1].AttachedInfos_Primary.Add(new AttachmentInfo { FixedDistToCenter = 30, IntersectionPoints = joint });
+
+            await (Task)typeof(BuildPartHelper).GetMethod("AddConnectionIds", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new BuildPartHelper(), new object[] { parts });
+
+            // Both past their part's middle, so both move back: by a third and a quarter of 1.125.
+            Assert.Equal((60 - 0.375, 30 - 0.28125), (Assert.Single(parts[0].AttachedInfos_FixedLabels).DistToCenter, Assert.Single(parts[1].AttachedInfos_FixedLabels).DistToCenter));
+        }
+
+        [Fact]
+        public void ActivityHub_BuiltOffAnyContext_ListsStatusesAtOnceAndInOrder()
+        {
+            // A long run's statuses, a clear and two more, reported from a thread with no context.
+            string[] listed = null;
+            var reporter = new Thread(() =>
+            {
+                var statuses = (ActivityHub)Activator.CreateInstance(typeof(ActivityHub), true);
+                for (int i = 0; i < 1000; i++) statuses.UpdateStatus("step " + i);
+                statuses.ClearStatuses();
+                statuses.UpdateStatus("a");
+                statuses.UpdateStatus("b", uppercase: true);
+                listed = statuses.ActivityItems.Select(a => a.ActivityName).ToArray();
+            });
+            reporter.Start();
+            reporter.Join();
+            Assert.Equal(new[] { "B", "a" }, listed);
         }
 
         [Fact]

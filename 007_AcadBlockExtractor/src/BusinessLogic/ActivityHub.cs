@@ -28,12 +28,16 @@ namespace AcadBlockExtractor.BusinessLogic
         private static readonly Lazy<ActivityHub> lazy = new Lazy<ActivityHub>(() => new ActivityHub());
         private ActivityHub()
         {
-            // Captures the context of whichever thread first reads Instance; with none, the
-            // default context posts to the thread pool, so list changes would run off the creating
-            // thread.
-            _syncContext = SynchronizationContext.Current ?? new SynchronizationContext();
+            // Captures the context of whichever thread first reads Instance; with none, list
+            // changes run at once on the reporting thread, one at a time, in the order reported.
+            _syncContext = SynchronizationContext.Current ?? new InlineContext();
         }
         public static ActivityHub Instance { get { return lazy.Value; } }
+
+        private class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { lock (this) d(state); }
+        }
 
         #endregion lazyInstantiation
 

@@ -354,8 +354,9 @@ namespace AcadBlockExtractor.BusinessLogic
                 // blocks.
                 alignToGridResult.Content = $"{entityInfos.Count} blocks aligned to grid.";
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                alignToGridResult.ErrorMessages.Add("Error aligning to grid: " + ex.Message);
             }
             return alignToGridResult;
         }
@@ -479,8 +480,9 @@ namespace AcadBlockExtractor.BusinessLogic
 
                 processingResult.Content = $"{plotPoint2Ds.Count} elevation point map points created.";
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                processingResult.ErrorMessages.Add("Error mapping elevation points: " + ex.Message);
             }
             return processingResult;
         }
@@ -580,7 +582,7 @@ namespace AcadBlockExtractor.BusinessLogic
 
                 EzxExporter ezxExporter = new EzxExporter();
 
-                processingResult = await ezxExporter.OutputEzxFileAsync(db, objectIds, outputfolderpath, filename, strucLayerName);
+                processingResult = await ezxExporter.OutputEzxFileAsync(db, objectIds, outputfolderpath, filename, UsePartIdForStrucName, strucLayerName);
 
 
             }

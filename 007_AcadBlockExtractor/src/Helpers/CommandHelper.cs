@@ -8,7 +8,8 @@ using System;
 namespace AcadBlockExtractor.Helpers
 {
     /// <summary>
-    /// Sends a command to the active drawing and blocks until the editor is idle.
+    /// Sends a command to the active drawing and, unless called from within a command, blocks
+    /// until the editor is idle.
     /// </summary>
     internal class CommandHelper
     {
@@ -30,11 +31,15 @@ namespace AcadBlockExtractor.Helpers
 
                 if (doc != null)
                 {
+                    // Called from within a running command, the editor is busy with that command and
+                    // the sent one runs only after it ends, so there is nothing to wait for here.
+                    bool editorIdle = ed.IsQuiescent;
                     // Start the command
                     doc.SendStringToExecute(commandToRun, true, false, true);
                     // Polling to check the command status
 
-                    WaitForCommandCompletion(doc, ed);
+                    if (editorIdle)
+                        WaitForCommandCompletion(doc, ed);
                 }
             }
             catch (Exception e)

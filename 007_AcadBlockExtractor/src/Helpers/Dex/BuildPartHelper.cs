@@ -87,6 +87,7 @@ namespace AcadBlockExtractor.Helpers.Dex
       }
       catch (Exception ex)
       {
+        result.ErrorMessages.Add("Error getting build parts: " + ex.Message);
       }
 
       return result;
@@ -134,6 +135,7 @@ namespace AcadBlockExtractor.Helpers.Dex
       }
       catch (Exception ex)
       {
+        throw;
       }
     }
 
@@ -713,7 +715,7 @@ namespace AcadBlockExtractor.Helpers.Dex
                   buildPart.AttachedInfos_FixedLabels.Add(fixedLabel_Me);
 
 
-                  leftofcenter = otherAtt.DistToCenter < buildPart.Length / 2;
+                  leftofcenter = otherAtt.DistToCenter < otherPart.Length / 2;
                   if (leftofcenter)
                     offset = otherAtt.AttachmentWidth / 4;
                   else

@@ -262,9 +262,9 @@ namespace AcadBlockExtractor.Models.MyObjects
                 try
                 {
 
-                    // Slopes are compared exactly, so a side parallel only within rounding is not
-                    // picked up.
-                    LineSeg2d[] results = this.Sides.Where(w => w.Slope == this.PrimarySide.Slope).ToArray();
+                    // Slopes (in degrees) count as equal within 0.01, modulo 180, so a side
+                    // parallel only within rounding is still picked up.
+                    LineSeg2d[] results = this.Sides.Where(w => Math.Abs(Math.IEEERemainder(w.Slope - this.PrimarySide.Slope, 180)) < 0.01).ToArray();
                     results = results.Where(w => !w.AllPointsMatch(this.PrimarySide.CleanPoints, 0.001)).ToArray();
                     // Returns a side only when exactly one other parallel side remains; zero or
                     // several give null.
@@ -304,7 +304,7 @@ namespace AcadBlockExtractor.Models.MyObjects
             {
                 try
                 {
-                    LineSeg2d[] results = this.Sides.Where(w => w.Slope == this.PrimaryEnd.Slope).ToArray();
+                    LineSeg2d[] results = this.Sides.Where(w => Math.Abs(Math.IEEERemainder(w.Slope - this.PrimaryEnd.Slope, 180)) < 0.01).ToArray();
                     // Parallel sides sharing any endpoint with the primary end, itself included,
                     // are excluded.
                     results = results.Where(w => !w.AnyPointsMatch(this.PrimaryEnd.CleanPoints, 0.001)).ToArray();
@@ -375,10 +375,11 @@ namespace AcadBlockExtractor.Models.MyObjects
                         markStart = markStart - (a.AttachmentWidth / 2);
 
                         // A mark starting before the current position overlaps the previous one;
-                        // the position moves back to its start and its width is not added.
+                        // no gap is added and the position moves on to this mark's end if that is
+                        // further along.
                         if (markStart < currentStart)
                         {
-                            currentStart = markStart;
+                            currentStart = Math.Max(currentStart, markStart + a.AttachmentWidth);
                             continue;
                         }
 

@@ -20,7 +20,7 @@ namespace AcadBlockExtractor.BusinessLogic.FileOutputs.Machinery
     internal class EzxExporter
     {
         private readonly BlockHelper blockHelper = new BlockHelper();
-        internal async Task<ProcessingResult> OutputEzxFileAsync(MxDb.Database db, ObjectId[] objectIds, string outputfolderpath, string filename, string strucLayerName)
+        internal async Task<ProcessingResult> OutputEzxFileAsync(MxDb.Database db, ObjectId[] objectIds, string outputfolderpath, string filename, bool UsePartIdForStrucName, string strucLayerName)
         {
             var pr = new ProcessingResult();
 
@@ -46,7 +46,7 @@ namespace AcadBlockExtractor.BusinessLogic.FileOutputs.Machinery
                 {
                     // Parts that fail conversion come back as null and are skipped, so one bad
                     // part does not stop the export.
-                    var ep = GetEzxPart(filename, bp);
+                    var ep = GetEzxPart(filename, bp, UsePartIdForStrucName);
                     if(ep==null) continue;
                     eps.Add(ep);
                 }
@@ -81,10 +81,10 @@ namespace AcadBlockExtractor.BusinessLogic.FileOutputs.Machinery
         }
 
         /// <summary>
-        /// Maps one build part to an EzxPart; returns null and posts a status message on any
-        /// failure.
+        /// Maps one build part to an EzxPart, named after its part id instead of its structure when
+        /// usePartIdForStrucName is set; returns null and posts a status message on any failure.
         /// </summary>
-        private EzxPart GetEzxPart(string filename, Models.MyObjects.BuildPart buildPart)
+        private EzxPart GetEzxPart(string filename, Models.MyObjects.BuildPart buildPart, bool usePartIdForStrucName)
         {
             var currentMethodName = "";
             try
@@ -102,7 +102,7 @@ namespace AcadBlockExtractor.BusinessLogic.FileOutputs.Machinery
                 {
                     JobName = filename,
                     PackageName = "Package",
-                    StructureName = !string.IsNullOrEmpty(buildPart.StrucName) ? buildPart.StrucName : "",
+                    StructureName = usePartIdForStrucName ? buildPart.PartId : !string.IsNullOrEmpty(buildPart.StrucName) ? buildPart.StrucName : "",
                     PartTypeName = buildPart.PartType,
                     MaterialName = buildPart.Material,
                     ElevationPoints = buildPart.BlockInfo.BoundaryPoints.Select(s=>new EzxPoint2d { X=s.X, Y=s.Y }).ToList(),

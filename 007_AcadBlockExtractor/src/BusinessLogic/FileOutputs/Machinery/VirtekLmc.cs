@@ -94,10 +94,10 @@ namespace AcadBlockExtractor.BusinessLogic.FileOutputs.Machinery
                             atts = atts.Where(w => 
                                 w.IsEndToSide || 
                                 w.IsSideToSide || 
-                                w.IsPinPoint).OrderBy(o => o.DistToCenter).ToList();
+                                w.IsPinPoint).Where(w => buildParts.Any(l => l.MyGuid == w.AttPartGuid)).OrderBy(o => o.DistToCenter).ToList();
 
-                            // The count is written before lookups, so it includes attachments
-                            // whose part is not found and skipped below.
+                            // Attachments whose part is not among the build parts are left out
+                            // above, so the count matches the entries written below.
                             v_memdata.SIDE1NUMATTACH = (double)atts.Count;
                             if (atts.Count > 0)
                             {

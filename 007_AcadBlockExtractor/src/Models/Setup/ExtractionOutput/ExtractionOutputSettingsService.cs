@@ -13,8 +13,8 @@ using System.Threading.Tasks;
 namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
 {
     /// <summary>
-    /// Unlike the other settings services, this one loads eagerly in its constructor.
-    /// setupExtractionOutput can still be null if the read failed or the file held "null".
+    /// Unlike the other settings services, this one loads eagerly in its constructor. If the read
+    /// fails or the file holds "null", setupExtractionOutput keeps its defaults.
     /// </summary>
     public class ExtractionOutputSettingsService : INotifyPropertyChanged
     {
@@ -25,7 +25,7 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        private Setup_ExtractionOutput _setupExtractionOutput = null;
+        private Setup_ExtractionOutput _setupExtractionOutput = new Setup_ExtractionOutput();
 
         public ExtractionOutputSettingsService()
         {
@@ -133,7 +133,7 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
         /// <summary>
         /// Returns the existing entry if the block name matches; otherwise it registers a new entry
         /// with guessed properties and saves. It returns null when the input is null or an error
-        /// occurs.
+        /// occurs; the error is posted as a status.
         /// </summary>
         public Task<CustomBlockInfo> PersistBlockNameToCustomBlockInfo(BlockInfo blockInfo)
         {
@@ -141,13 +141,13 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
             {
                 if (blockInfo == null) return Task.FromResult<CustomBlockInfo>(null);
 
-                // The lookup runs before the empty-name replacement, so an empty name never
-                // matches an already stored "Unknown" entry. It is case-sensitive.
+                // The empty-name replacement runs before the lookup, so an empty name matches an
+                // already stored "Unknown" entry. The lookup is case-sensitive.
+                if (string.IsNullOrEmpty(blockInfo.BlockName)) blockInfo.BlockName = "Unknown";
+
                 var preExisting = setupExtractionOutput.CustomBlockInfos.FirstOrDefault(a => a.BlockName == blockInfo.BlockName);
 
                 if (preExisting != null) return Task.FromResult(preExisting); ;
-
-                if (string.IsNullOrEmpty(blockInfo.BlockName)) blockInfo.BlockName = "Unknown";
 
 
                 // The part id prefix is the first character of the name; for "Beam" it is "B". The
@@ -237,8 +237,9 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
                 return Task.FromResult(newBlock);
 
             }
-            catch (Exception)
+            catch (Exception exe)
             {
+                ActivityHub.Instance.UpdateStatus($"Acad Tools: {nameof(PersistBlockNameToCustomBlockInfo)}: " + exe.Message);
             }
 
             return Task.FromResult<CustomBlockInfo>(null);
@@ -272,6 +273,7 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
                 var msg = $"Acad Tools: {methodName}";
                 var errMsg = $"{msg}: " + exe.Message;
                 ActivityHub.Instance.UpdateStatus(errMsg);
+                proRes.ErrorMessages.Add(errMsg);
 
             }
             return proRes;

@@ -117,8 +117,7 @@ namespace AcadBlockExtractor.Models.Setup.ModelCleanup
             }
         }
         /// <summary>
-        /// The result is always a fresh ProcessingResult. A failed write is reported only through
-        /// the status hub.
+        /// A failed write is reported through the status hub and in the result's error messages.
         /// </summary>
         public ProcessingResult SaveAppSettings()
         {
@@ -146,6 +145,7 @@ namespace AcadBlockExtractor.Models.Setup.ModelCleanup
                 var msg = $"Acad Tools: {methodName}";
                 var errMsg = $"{msg}: " + exe.Message;
                 ActivityHub.Instance.UpdateStatus(errMsg);
+                proRes.ErrorMessages.Add(errMsg);
 
             }
             return proRes;

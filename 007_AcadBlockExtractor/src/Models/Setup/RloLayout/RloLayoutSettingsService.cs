@@ -143,8 +143,8 @@ namespace AcadBlockExtractor.Models.Setup.RloLayout
         }
 
         /// <summary>
-        /// The returned result never gets an error entry, so Success is always true; write failures
-        /// are reported only through ActivityHub.
+        /// Write failures are reported through ActivityHub and in the returned result's error
+        /// messages.
         /// </summary>
         public ProcessingResult SaveAppSettings()
         {
@@ -168,6 +168,7 @@ namespace AcadBlockExtractor.Models.Setup.RloLayout
             {
                 string msg = "Acad Tools: " + methodName + ": " + ex.Message;
                 ActivityHub.Instance.UpdateStatus(msg, true, false);
+                rv.ErrorMessages.Add(msg);
             }
 
             return rv;
