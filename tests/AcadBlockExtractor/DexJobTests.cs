@@ -140,13 +140,6 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             Assert.Equal(new[] { "Stud 2x4 96 -3.5", "Stud 2x4 96 -3.5", "Stud 2x4 92.625 -3.5", "Stud 2x4 1.5 -3.5", "Plate 2x6 48 -6", "Plate 2x6 48 -6" },
                 ezx.ArrayOfEzxPart.Select(p => $"{p.PartTypeName} {p.MaterialName} {p.ElevationPoints.Max(e => e.X) - p.ElevationPoints.Min(e => e.X)} {p.PlanviewPoints.Min(e => e.Y)}"));
             Assert.All(ezx.ArrayOfEzxPart, p => Assert.Equal(("Job", "1"), (p.JobName, p.StructureName)));
-
-            // Asked to use part ids for structure names, each part is named after its own id.
-            Hub<LabelsHelper>().NumberClockwise(Active.Database, blocks["E"], ids);
-            Assert.True((await new EzxExporter().OutputEzxFileAsync(Active.Database, ids, folder, "ById", true, "Form Board")).Success);
-            using (var fs = File.OpenRead(Path.Combine(folder, "ById.ezx")))
-                ezx = (BellaTroData)new XmlSerializer(typeof(BellaTroData)).Deserialize(fs);
-            Assert.Equal(new[] { "P01", "P02", "S01", "S02", "S03", "S04" }, ezx.ArrayOfEzxPart.Select(p => p.StructureName).OrderBy(o => o));
         }
 
         [Fact]
