@@ -71,6 +71,9 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             {
                 // The selection ExtractionMethods.DoAlignToGrid takes from the user and hands on.
                 var drawing = Drawing();
+                // A circle on a locked layer, outside the selection: no step may need to open it for write.
+                HostSetup.AddLayer("Locked", locked: true);
+                HostSetup.Add(new Circle { Center = P(50, 50), Radius = 5 }, "Locked");
                 HostSetup.Answer(new object[] { drawing });
                 var ids = new ExtractorMethodHub().UserSelectObjects("Select all of the objects to be aligned.").Value.GetObjectIds();
                 Assert.Equal(drawing, ids);
@@ -109,6 +112,8 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
                     ("Outline", 30.0, 0.0, 30.0, 10.0),
                     ("Walls", 0.0, 0.0, 10.0, 0.0),
                 }, drawn);
+                // Each moved line got the extension dictionary that holds its note.
+                Assert.All(lines, l => Assert.False(l.ExtensionDictionary.IsNull));
                 Assert.Empty(HostSetup.Get<BlockTableRecord>(HostSetup.Get<BlockReference>(ids[4]).BlockTableRecord).Cast<ObjectId>());
                 Assert.DoesNotContain(Layers.Cast<ObjectId>(), l => HostSetup.Get<LayerTableRecord>(l).Name.StartsWith("ATG-"));
             });
@@ -154,6 +159,23 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             DrawHelper.AlignLineInfosToGrid(lines, 16);
             Assert.Equal(new[] { new Point2d(24.1875, -3.0), new Point2d(0.0625, 8.0), new Point2d(1.0, 1.0), new Point2d(1.0, 1.0625) },
                 lines.SelectMany(l => new[] { l.StartPoint, l.EndPoint }));
+        }
+
+        [Fact]
+        public void TraceOverLine_OpenPolylineOnALockedLayer_GivesItsSegmentsOnly()
+        {
+            HostSetup.NewDocument();
+            var outline = new Polyline();
+            foreach (var v in new[] { new Point2d(0, 0), new Point2d(10, 0), new Point2d(10, 10) })
+                outline.AddVertexAt(outline.NumberOfVertices, v, 0, 0, 0);
+            HostSetup.AddLayer("Locked", locked: true);
+            var id = HostSetup.Add(outline, "Locked");
+
+            DrawHelper.TraceOverLine(id, false, HostSetup.AddLayer("Traced"));
+
+            Assert.Equal(new[] { (P(0, 0), P(10, 0)), (P(10, 0), P(10, 10)) },
+                Lines().Select(l => (l.StartPoint, l.EndPoint)).OrderBy(o => o.Item2.Y));
+            Assert.All(Lines(), l => Assert.Equal("Traced", l.Layer));
         }
 
         [Fact]

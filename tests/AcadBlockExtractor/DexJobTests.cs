@@ -180,6 +180,25 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
         }
 
         [Fact]
+        public async Task BuildPart_HalfTurnEitherWay_SameOrigin_PartIdReadFromAttributeOnALockedLayer()
+        {
+            // Two studs turned +180° and -180°, their labels on the locked layer 0.
+            var turned = new[] { Math.PI, -Math.PI }.Select((turn, i) => HostSetup.Insert("Stud", P(200 + 100 * i, 0), turn, new Dictionary<string, object> { ["Length"] = 48.0 },
+                new Dictionary<string, string> { ["LABEL"] = "T" + i }, new Entity[] { Rect(48, 1.5, "Stud-Outline") }, "Walls")).ToArray();
+            HostSetup.Get<LayerTableRecord>(Active.Database.LayerZero).IsLocked = true;
+            var stud = new CustomBlockInfo { BlockName = "Stud", BlockAlias = "Stud", PartIdAttTag_Holder = "LABEL" };
+
+            var parts = new List<BuildPart>();
+            using (var tr = Active.Database.TransactionManager.StartTransaction())
+                foreach (var id in turned)
+                    parts.Add(await new BlockHelper().BlockToBuildPart((BlockReference)tr.GetObject(id, OpenMode.ForRead), stud, tr));
+
+            Assert.Equal(new[] { "T0", "T1" }, parts.Select(p => p.PartId));
+            // Inward, a half-turned stud's origin is its insertion point, the boundary's upper right corner.
+            Assert.All(parts.Select((p, i) => (p, x: 200.0 + 100 * i)), o => Assert.Equal((o.x, 0.0), (Math.Round(o.p.MyZeroOrigin.X, 3), Math.Round(o.p.MyZeroOrigin.Y, 3))));
+        }
+
+        [Fact]
         public void Tables_MissingPropertyLeftBlankAndUntotalled_TypeWithoutPropertyNamesStillListed()
         {
             var plate = new CustomBlockInfo { BlockName = "Plate", BlockAlias = "Plate", PropNames = "Height,Depth,Length", PropsToTotal = "Length,Height", PartIdAttTag_Holder = "LABEL" };

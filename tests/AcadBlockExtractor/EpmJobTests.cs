@@ -79,6 +79,9 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             // Markers and a label of an earlier run.
             var oldMarker = HostSetup.Add(new Line(P(1, 1), P(2, 1)), "Marks");
             var oldLabel = HostSetup.Add(new DBText { TextString = "EP99" }, "Marks_Labels");
+            // A title on a locked layer, which no step may need to open for write.
+            HostSetup.AddLayer("Title", locked: true);
+            HostSetup.Add(new DBText { TextString = "Job" }, "Title");
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try

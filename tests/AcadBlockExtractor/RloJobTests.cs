@@ -38,6 +38,8 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             HostSetup.DefineBlock("Wall12", null, Ln(0, 0, len, 0, s.WallPrimarySideKey), Ln(0, 4, len / 2, 4, "Studs"), Tx("12", 1, 2));
             HostSetup.DefineBlock("Wall7", null, Ln(0, 20, len / 2, 20, s.WallPrimarySideKey), Ln(0, 24, len, 24, "Studs"), Tx("7", 1, 22));
             HostSetup.DefineBlock("Note", null, Tx("9", 50, 50));
+            // The names lie on layer 0, locked: their labels are read from them, never written.
+            HostSetup.Get<LayerTableRecord>(HostSetup.AddLayer("0")).IsLocked = true;
             var blocks = new[] { "Wall12", "Wall7", "Note" }.Select(b => HostSetup.Insert(b, b == "Wall7" ? P(200, 0) : Point3d.Origin, b == "Wall7" ? Math.PI / 2 : 0, layer: "Blocks")).ToArray();
             // A line of the drawing on the primary-side layer crossing wall 12 is no block: it stays.
             var crossing = HostSetup.Add(new Line(P(len / 3, -5), P(len / 3, 5)), s.WallPrimarySideKey);
@@ -75,8 +77,8 @@ namespace AcadBlockExtractor.Tests.AcadBlockExtractor
             Assert.Equal((178.1, 1.06, R(Math.PI / 2)), (R(labels[1].Position.X), R(labels[1].Position.Y), R(labels[1].Rotation)));
             var layers = HostSetup.Get<LayerTable>(Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.LayerTableId).Cast<ObjectId>()
                 .Select(HostSetup.Get<LayerTableRecord>).Select(l => l.Name);
-            // "Blocks" and "Studs" held only the blocks and their lines: gone.
-            Assert.Equal(new HashSet<string> { "0", s.AutolayerPrefix + "12", s.LabelsLayerName, s.WallPrimarySideKey, s.WallsAutolayerName }, new HashSet<string>(layers));
+            // "Blocks" held only the blocks: gone. "Studs" is still used by the walls' block definitions: kept.
+            Assert.Equal(new HashSet<string> { "0", s.AutolayerPrefix + "12", s.LabelsLayerName, s.WallPrimarySideKey, s.WallsAutolayerName, "Studs" }, new HashSet<string>(layers));
         }
 
         [Fact]

@@ -123,9 +123,9 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             //we find the one containing a match on the name
                             foreach (ObjectId attId in attCol)
                             {
-                                // Attributes are opened for write, so the caller's transaction
-                                // must allow write access.
-                                var attDbObj = tr.GetObject(attId, OpenMode.ForWrite) as DBObject;
+                                // Attributes are opened for read; a caller that changes the one
+                                // found upgrades it.
+                                var attDbObj = tr.GetObject(attId, OpenMode.ForRead) as DBObject;
                                 if (attDbObj == null)
                                 {
                                     continue;
@@ -402,7 +402,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
         }
         /// <summary>
         /// Returns the first visible single-line text among the exploded entities, or empty if
-        /// there is none. Entities from Explode are not disposed here.
+        /// there is none. Entities from Explode are disposed here after use.
         /// </summary>
         internal string GetBlockEntityText(BlockReference blockReference)
         {
@@ -423,8 +423,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         var text = (DBText)e;
                         var tag = text.TextString;
 
+                        foreach (DBObject o in objs) o.Dispose();
                         return tag;
                     }
+                    foreach (DBObject o in objs) o.Dispose();
                 }
             }
             catch (Exception e)
@@ -1068,6 +1070,11 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         {
                             buildPart.Material = propResult.TextValue;
                         }
+                        else
+                        {
+                            // A block without a material value falls back to the part type too.
+                            buildPart.Material = buildPart.PartType;
+                        }
                     }
                     else
                     {
@@ -1142,8 +1149,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
         }
         private PlotPoint_Cm GetOriginFromRotation(BuildPart buildPart, CustomBlockInfo customBlockInfo)
         {
-            // Default corner is (MaxX, MinY). The checks below only overwrite it, so it stays only
-            // when no range matches, which means an angle below -90.
+            // Default corner is (MaxX, MinY). The checks below overwrite it for every angle from
+            // -180 to 180.
             var origin = new PlotPoint_Cm(buildPart.BlockInfo.Boundary_MaxX, buildPart.BlockInfo.Boundary_MinY, 0);
             try
             {
@@ -1179,7 +1186,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     }
                 }
                 //-180 -> 180
-                if (buildPart.RotationVectorAngle >= 180)
+                if (buildPart.RotationVectorAngle >= 180 || buildPart.RotationVectorAngle < -90)
                 {
                     if (customBlockInfo.OriginInward)
                     {

@@ -196,9 +196,9 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     {
                         try
                         {
-                            // Opened for write because the source entity may be erased when
-                            // deleteLine is set.
-                            DBObject obj = trans.GetObject(objectId, OpenMode.ForWrite);
+                            // Opened for write only when deleteLine is set, because the source
+                            // entity is then erased.
+                            DBObject obj = trans.GetObject(objectId, deleteLine ? OpenMode.ForWrite : OpenMode.ForRead);
                             if (obj == null)
                             {
                                 return;
@@ -217,13 +217,12 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             {
                                 Polyline polyLine = (Polyline)obj;
                                 int vertexCount = polyLine.NumberOfVertices;
-                                for (int i = 0; i < vertexCount; i++)
+                                for (int i = 0; i < vertexCount - (polyLine.Closed ? 0 : 1); i++)
                                 {
                                     Point2d vertex = polyLine.GetPoint2dAt(i);
-                                    // The modulo wraps the last vertex back to vertex 0, so every
-                                    // polyline, open or closed, yields one segment per vertex
-                                    // including a closing segment from the last vertex to the
-                                    // first.
+                                    // The modulo wraps the last vertex back to vertex 0, so a
+                                    // closed polyline also yields its closing segment from the
+                                    // last vertex to the first; an open one does not.
                                     Point2d nextVertex = polyLine.GetPoint2dAt((i + 1) % vertexCount);
                                     LineInfo lineInfo = new LineInfo
                                     {
@@ -709,7 +708,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 DBObjectCollection explodedObjects = new DBObjectCollection();
                 // Explode creates new in-memory entities that are never added to the database, so
-                // their ObjectId is null and derivedFromId carries the link to the source.
+                // their ObjectId is null and derivedFromId carries the link to the source. They are
+                // disposed once read.
                 polyline.Explode(explodedObjects);
                 if (explodedObjects != null)
                 {
@@ -730,6 +730,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             lineInfo.derivedFromId = polyline.ObjectId;
                             polyLines.Add(lineInfo);
                         }
+                        foreach (DBObject ob in explodedObjects) ob.Dispose();
                     }
                 }
             }

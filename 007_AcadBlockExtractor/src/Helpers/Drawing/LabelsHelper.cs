@@ -126,9 +126,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                                 strNum = customBlockInfo.PartIdTextContent_Prefix + strNum;
                                             }
 
-                                            // The attribute is only written and committed when it
-                                            // is open for write; otherwise the change is
-                                            // abandoned.
+                                            // The attribute comes open for read and is upgraded
+                                            // here; it is only written and committed when it is
+                                            // open for write, otherwise the change is abandoned.
+                                            if (!acAttRef.IsWriteEnabled) acAttRef.UpgradeOpen();
                                             if (acAttRef.IsWriteEnabled)
                                             {
                                                 acAttRef.TextString = strNum;
@@ -268,7 +269,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
                     try
                     {
-                        Entity ent = acTrans.GetObject(entityInfo.objectId, OpenMode.ForWrite) as Entity;
+                        Entity ent = acTrans.GetObject(entityInfo.objectId, OpenMode.ForRead) as Entity;
                         if (ent == null) return;
                         Type t = ent.GetType();
                         if (t == null) return;

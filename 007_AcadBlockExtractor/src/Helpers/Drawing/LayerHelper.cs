@@ -280,20 +280,19 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             // Add the new object to the transaction
                             acTrans.AddNewlyCreatedDBObject(acLyrTblRec, true);
 
-                            // Commit the transaction
-                            acTrans.Commit();
-
                             string msg = "Created new layer: " + acLyrTblRec.Name + ".";
 
                             ActivityHub.Instance.UpdateStatus(msg, false, false);
 
                             entityInfo = new EntityInfo();
                             entityInfo.objectType = typeof(LayerTableRecord);
-                            // Ids stay valid after commit, so they can still be read from the
-                            // record here.
+                            // The record is read before the commit, while it is still open.
                             entityInfo.objectId = acLyrTblRec.ObjectId;
                             entityInfo.LayerId = acLyrTblRec.ObjectId;
                             entityInfo.LayerName = acLyrTblRec.Name;
+
+                            // Commit the transaction
+                            acTrans.Commit();
 
                             return entityInfo;
                         }
@@ -365,8 +364,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
         }
 
         /// <summary>
-        /// Finds layers with no model-space entities and erases them. Layer 0, Defpoints, dependent
-        /// (xref) layers and erased records are always kept.
+        /// Finds layers that no entity of any space or block definition uses and erases them. Layer
+        /// 0, Defpoints, dependent (xref) layers and erased records are always kept.
         /// </summary>
         internal static void DeleteAllEmptyLayers()
         {
@@ -403,8 +402,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             {
                                 LayerTableRecord acLyrTblRec = (LayerTableRecord)acTrans.GetObject(layerids[i], OpenMode.ForRead);
 
-                                // Emptiness only considers model space. A layer used only in paper
-                                // space or inside block definitions counts as empty here.
+                                // Emptiness covers every space and block definition, so a layer
+                                // used only in paper space or inside a block is kept.
                                 bool isempty = IsLayerEmpty(acLyrTblRec.Name);
 
                                 if (!isempty)
@@ -476,8 +475,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
         }
 
         /// <summary>
-        /// True only when no model-space entity uses the layer. A missing layer or an error returns
-        /// false, so callers do not treat it as empty.
+        /// True only when no entity of any space or block definition uses the layer. A missing layer
+        /// or an error returns false, so callers do not treat it as empty.
         /// </summary>
         internal static bool IsLayerEmpty(string layerName)
         {
@@ -505,12 +504,13 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         return false;
                     }
 
-                    // Open the Block table record for read
+                    // Open the Block table for read
                     BlockTable acBlkTbl = (BlockTable)acTrans.GetObject(acCurDb.BlockTableId, OpenMode.ForRead);
-                    BlockTableRecord acBlkTblRec = (BlockTableRecord)acTrans.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForRead);
 
-                    // Iterate through the block table records
-                    foreach (ObjectId acObjId in acBlkTblRec)
+                    // Iterate through the block table records: model and paper space and the block
+                    // definitions
+                    foreach (ObjectId acBlkTblRecId in acBlkTbl)
+                    foreach (ObjectId acObjId in (BlockTableRecord)acTrans.GetObject(acBlkTblRecId, OpenMode.ForRead))
                     {
                         Entity ent = acTrans.GetObject(acObjId, OpenMode.ForRead) as Entity;
                         if (ent != null && ent.Layer == layerName)
@@ -589,8 +589,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             // Iterate through the block table records
                             foreach (ObjectId acObjId in acBlkTblRec)
                             {
-                                // open the entity for write
-                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForWrite) as Entity;
+                                // open the entity for read
+                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForRead) as Entity;
                                 if (ent == null)
                                 {
                                     continue;
@@ -702,8 +702,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             // Iterate through the block table records
                             foreach (ObjectId acObjId in acBlkTblRec)
                             {
-                                // open the entity for write
-                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForWrite) as Entity;
+                                // open the entity for read
+                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForRead) as Entity;
                                 if (ent == null)
                                 {
                                     continue;
@@ -716,6 +716,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                 }
 
                                 // erase the entity
+                                ent.UpgradeOpen();
                                 ent.Erase();
                             }
 
@@ -799,7 +800,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
                             foreach (ObjectId item in entityids)
                             {
-                                Entity entity = acTrans.GetObject(item, OpenMode.ForWrite) as Entity;
+                                Entity entity = acTrans.GetObject(item, OpenMode.ForRead) as Entity;
 
                                 if (entity == null)
                                 {
@@ -812,6 +813,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                 {
                                     continue;
                                 }
+
+                                entity.UpgradeOpen();
 
                                 // The second argument also applies the new layer to the entity's
                                 // subentities.
@@ -858,7 +861,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 {
                     // Creating an extension dictionary needs the entity open for write. An entity
                     // already open for write stays as it is.
-                    ent.UpgradeOpen();
+                    if (!ent.IsWriteEnabled) ent.UpgradeOpen();
                     ent.CreateExtensionDictionary();
                 }
 

@@ -409,7 +409,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
         }
         /// <summary>
         /// Writes every cell's display text to a single sheet named "AcadTable" at
-        /// outpath\title.xlsx. Any failure, such as a bad path, is silently ignored.
+        /// outpath\title.xlsx. Any failure, such as a bad path, is reported to the status hub.
         /// </summary>
         internal void TableToExcel(Table table, string title, string outpath)
         {
@@ -419,7 +419,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 path = path + @"\" + title + @".xlsx";
                 int rowCount = table.Rows.Count;
                 int colCount = table.Columns.Count;
-                var wb = new XLWorkbook();
+                using var wb = new XLWorkbook();
                 var wSheet = wb.Worksheets.Add("AcadTable");
                 for (int iRow = 0; iRow < rowCount; iRow++)
                 {
@@ -434,7 +434,11 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 wSheet.Columns().AdjustToContents();
                 wb.SaveAs(path);
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                string msgerr = "Acad Tools: " + MethodBase.GetCurrentMethod().Name + ": " + e.Message;
+                ActivityHub.Instance.UpdateStatus(msgerr, true);
+            }
         }
     }
 }
