@@ -155,6 +155,7 @@ namespace AcadBlockExtractor.Models.Setup.ElevPointMapping
                 var msg = $"Acad Tools: {methodName}";
                 var errMsg = $"{msg}: " + exe.Message;
                 ActivityHub.Instance.UpdateStatus(errMsg);
+                proRes.ErrorMessages.Add(errMsg);
 
             }
             return proRes;

@@ -125,6 +125,7 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
                 var msg = $"Acad Tools: {methodName}";
                 var errMsg = $"{msg}: " + exe.Message;
                 ActivityHub.Instance.UpdateStatus(errMsg);
+                proRes.ErrorMessages.Add(errMsg);
 
             }
             return proRes;
