@@ -10,7 +10,7 @@ namespace ColorHelper
         private char[] hexDigits = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
 
         public const string CompletedColorHtml = "#32CD32";
-        public const string TranparentColorHtml = "#00FFFFFF";
+        public const string TransparentColorHtml = "#00FFFFFF";
 
         private static Random rd = new Random();
 
@@ -32,18 +32,18 @@ namespace ColorHelper
             catch (Exception)
             {
             }
-            return TranparentColorHtml;
+            return TransparentColorHtml;
         }
 
         /// <summary>
-        /// Matches only fully transparent white, the ARGB of TranparentColorHtml, and not other
+        /// Matches only fully transparent white, the ARGB of TransparentColorHtml, and not other
         /// colors with zero alpha.
         /// </summary>
         public bool IsRgbColorTransparent(Color color)
         {
             try
             {
-                return color.A == 0 && color.R == 255 && color.G == 255 & color.B == 255;
+                return color.A == 0 && color.R == 255 && color.G == 255 && color.B == 255;
             }
             catch (Exception)
             {
@@ -401,7 +401,7 @@ namespace ColorHelper
             catch (Exception)
             {
             }
-            return TranparentColorHtml;
+            return TransparentColorHtml;
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace ColorHelper
             catch (Exception)
             {
             }
-            return TranparentColorHtml;
+            return TransparentColorHtml;
         }
 
         public bool IsRgbaString(string rgb)
