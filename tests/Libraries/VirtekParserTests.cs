@@ -17,7 +17,7 @@ namespace AcadBlockExtractor.Tests.Libraries
             var root = new VIRTEKBUILDINGMATERIALMARKUPLANGUAGEFILE();
             root.HEADERDATA.JOBNAME = "Job7";
             root.STRUCTUREDATA.Add(new STRUCTUREDATA { STRUCTUREID = "W1", MEMBERQTY = 1 });
-            root.STRUCTUREDATA[0].mEMBERS.MEMBERID.Add("M1");
+            root.STRUCTUREDATA[0].MEMBERS.MEMBERID.Add("M1");
             var member = new MEMBERDATA { MEMBERID = "M1", NAME = "Stud" };
             member.LENGTH.Value = 92.625;
             root.MEMBERDATAS.Add(member);
@@ -30,7 +30,7 @@ namespace AcadBlockExtractor.Tests.Libraries
                 back = (VIRTEKBUILDINGMATERIALMARKUPLANGUAGEFILE)new XmlSerializer(root.GetType()).Deserialize(fs);
             Directory.Delete(dir, true);
             Assert.Equal("Job7", back.HEADERDATA.JOBNAME);
-            Assert.Equal("M1", Assert.Single(Assert.Single(back.STRUCTUREDATA).mEMBERS.MEMBERID));
+            Assert.Equal("M1", Assert.Single(Assert.Single(back.STRUCTUREDATA).MEMBERS.MEMBERID));
             Assert.Equal(92.625, Assert.Single(back.MEMBERDATAS).LENGTH.Value);
             Assert.Equal("IMPERIAL", back.MEMBERDATAS[0].LENGTH.UNITS);
         }

@@ -59,7 +59,7 @@ namespace ViretkLib.Models
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "MEMBER_QTY")]
         public double MEMBERQTY { get; set; }
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "MEMBERS")]
-        public MEMBERS mEMBERS { get; set; } = new MEMBERS();
+        public MEMBERS MEMBERS { get; set; } = new MEMBERS();
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "EXTERIOR")]
         public string EXTERIOR { get; set; } = "NO";
 

@@ -65,7 +65,7 @@ namespace AcadBlockExtractor.BusinessLogic.FileOutputs.Machinery
 
                         // set memid in structure with the new identifier
                         var memid = string.Format("{0}-{1},{2}", strucId, part.UidNumber, (part.PartId));
-                        v_strucdata.mEMBERS.MEMBERID.Add(memid);
+                        v_strucdata.MEMBERS.MEMBERID.Add(memid);
 
                         // add members
                         var v_memdata = new MEMBERDATA();
