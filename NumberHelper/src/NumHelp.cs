@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -138,7 +137,7 @@ namespace NumberHelper
         }
 
         /// <summary>
-        /// Determines a medain value within an array of floats
+        /// Determines a median value within an array of floats
         /// </summary>
         /// <param name="numbers"></param>
         /// <returns></returns>
@@ -152,14 +151,14 @@ namespace NumberHelper
                 float val;
                 if (ordered.Count() % 2 == 0)
                 {
-                    var ind2 = (int)ordered.Count() / 2;
+                    var ind2 = ordered.Count() / 2;
                     // With an even count, the result is the mean of the two middle values; {1, 3,
                     // 5, 7} gives (3 + 5) / 2 = 4.
                     val = (ordered.ElementAt(ind2 - 1) + ordered.ElementAt(ind2)) / 2;
                 }
                 else
                 {
-                    var ind2 = (int)ordered.Count() / 2;
+                    var ind2 = ordered.Count() / 2;
                     val = ordered.ElementAt(ind2);
                 }
                 return val;
@@ -205,16 +204,16 @@ namespace NumberHelper
         /// <summary>
         /// Returns 'double' or 0 if val is not numeric
         /// </summary>
-        public double EnsureDoubleOrZero(string strVal, int? precision = 4, int alternatozero = 0)
+        public double EnsureDoubleOrZero(string strVal, int? precision = 4, int alternatetozero = 0)
         {
             try
             {
-                if (string.IsNullOrEmpty(strVal)) return alternatozero;
+                if (string.IsNullOrEmpty(strVal)) return alternatetozero;
 
                 strVal = strVal?.Trim();
                 // A value that passes the float check but is outside double range cannot occur; a
-                // value IsNumeric rejects becomes alternatozero.
-                double nFinalVal = IsNumeric(strVal) ? Convert.ToDouble(strVal) : alternatozero;
+                // value IsNumeric rejects becomes alternatetozero.
+                double nFinalVal = IsNumeric(strVal) ? Convert.ToDouble(strVal) : alternatetozero;
 
                 if (precision != null && precision > 0)
                 {
@@ -250,7 +249,7 @@ namespace NumberHelper
                 {
                     try
                     {
-                        nFinalVal = (float)Math.Round((double)(nFinalVal), (int)precision, MidpointRounding.AwayFromZero);
+                        nFinalVal = (float)Math.Round(nFinalVal, (int)precision, MidpointRounding.AwayFromZero);
                     }
                     catch { }
                 }
@@ -490,8 +489,6 @@ namespace NumberHelper
         {
             try
             {
-                TypeConverter converter = new StringConverter();
-
                 // Splits on '.' only; under a culture that uses ',' as its decimal separator, or
                 // in exponent output such as "1E-07", there are not two parts and the value is
                 // returned as it was.
@@ -592,11 +589,11 @@ namespace NumberHelper
                 // 3.5 is treated as 1 x 4; length is not rounded.
                 var dthick = Convert.ToInt32(Math.Ceiling((decimal)thick_inches));
                 var dwidth = Convert.ToInt32(Math.Ceiling((decimal)width_inches));
-                double dlength_ft = (length_inches) / (double)12.0;
+                double dlength_ft = length_inches / 12.0;
 
                 // Board feet = thick(in) x width(in) x length(ft) / 12; for example 1 x 12 x 96
                 // inches gives 1 x 12 x 8 / 12 = 8.
-                return (dthick * dwidth * dlength_ft) / (double)12.0;
+                return (dthick * dwidth * dlength_ft) / 12.0;
             }
             catch
             {
