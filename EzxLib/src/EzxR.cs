@@ -26,7 +26,7 @@ namespace EzxLib
         /// <summary>
         /// Every import reader in this class decodes input as Latin-1.
         /// </summary>
-        private const string IsoDef = "ISO-8859-1";
+        private const string ImportEncodingName = "ISO-8859-1";
         private GeometryHelp geometryHelp = new GeometryHelp();
         private NumHelp numHelp = new NumHelp();
 
@@ -167,10 +167,10 @@ namespace EzxLib
                 for (var i = 0; i < jobNames.Length; i++)
                 {
                     var jobname = jobNames[i];
-                    var eJobs = _ezxParts.Where(w => w.JobName == jobname).ToArray();
+                    var jobParts = _ezxParts.Where(w => w.JobName == jobname).ToArray();
 
                     // In some cases, parts can come from multiple packages. If we are flattening those, we can have duplicates.
-                    var packageNames = eJobs.Select(s => s.PackageName).Distinct().OrderBy(o => o).ToArray();
+                    var packageNames = jobParts.Select(s => s.PackageName).Distinct().OrderBy(o => o).ToArray();
 
                     var eJob = new EzxJob()
                     {
@@ -184,11 +184,11 @@ namespace EzxLib
 
                     foreach (var packagename in packageNames)
                     {
-                        var packagejobs = eJobs.Where(w => w.PackageName == packagename).ToArray();
+                        var packageParts = jobParts.Where(w => w.PackageName == packagename).ToArray();
 
-                        var packageJob = new EzxPackage();
-                        packageJob.Name = packagename;
-                        eJob.EzxPackages.Add(packageJob);
+                        var ezxPackage = new EzxPackage();
+                        ezxPackage.Name = packagename;
+                        eJob.EzxPackages.Add(ezxPackage);
 
                         // Structure names are taken from every imported part, not just this
                         // package's, so empty combinations happen and are skipped below.
@@ -196,7 +196,7 @@ namespace EzxLib
                         var maxLayerNum = _ezxParts.Where(w => w.Optionals != null).Select(s => s.Optionals.PackageLayer).Distinct().ToArray();
                         foreach (var strucname in strucNames)
                         {
-                            var parts = packagejobs.Where(w => w.StructureName == strucname).ToArray();
+                            var parts = packageParts.Where(w => w.StructureName == strucname).ToArray();
                             if (parts.Length == 0)
                             {
                                 continue;
@@ -228,16 +228,16 @@ namespace EzxLib
                                 .ToArray();
 
                             var elevationPolyGroup = parts.Select(s => s.ElevationPoints.Select(e => new PlotPoint() { X = e.X, Y = e.Y }).ToArray()).ToArray();
-                            var overallELevationDims = this.geometryHelp.GetOverallDimensionsOfPolygonGroup(elevationPolyGroup);
+                            var overallElevationDims = this.geometryHelp.GetOverallDimensionsOfPolygonGroup(elevationPolyGroup);
 
                             // The overall X extent is stored as the height and the Y extent as the
                             // length, so this method treats elevation X as vertical.
-                            var height = (double)overallELevationDims.X;
+                            var height = (double)overallElevationDims.X;
                             // For example, with the default precision of 64, a height of 92.6
                             // would be rounded to the nearest 1/64 inch, 92 38/64.
                             height = this.numHelp.Round2NearestFracInch(height, FractionalPrecision);
 
-                            var length = (double)overallELevationDims.Y;
+                            var length = (double)overallElevationDims.Y;
                             length = this.numHelp.Round2NearestFracInch(length, FractionalPrecision);
 
                             this.Add3dDims2Parts(parts);
@@ -266,7 +266,7 @@ namespace EzxLib
                                 Height = height,
                                 Depth = depth
                             };
-                            packageJob.EzxStructures.Add(structure);
+                            ezxPackage.EzxStructures.Add(structure);
                         }// end of for each structureName
                     } // end of for each packageName
                 }// end of for each jobName
@@ -307,7 +307,7 @@ namespace EzxLib
                 var materials = ezxParts.Select(s => s.MaterialName).Distinct().ToArray();
                 // The counter is bumped before it is used, so the first group gets
                 // NumToLetters(0), "A".
-                var tcounInt = -1;
+                var partIdIndex = -1;
                 foreach (var mat in materials)
                 {
                     var partsinmat = ezxParts.Where(w => w.MaterialName == mat).ToArray();
@@ -345,10 +345,10 @@ namespace EzxLib
                             }
                             // Each distinct material, type and length combination gets the next
                             // number. Parts that share all three share an ID.
-                            tcounInt++;
+                            partIdIndex++;
                             foreach (var partinlen in partsinlen)
                             {
-                                var partId = numhelper.NumToLetters(tcounInt);
+                                var partId = numhelper.NumToLetters(partIdIndex);
                                 // This throws on a part with null Optionals, and the outer catch
                                 // then stops labelling every part that remains.
                                 partinlen.Optionals.PartId = partId;
@@ -473,7 +473,7 @@ namespace EzxLib
             filestream.Seek(0, SeekOrigin.Begin);
             try
             {
-                using (var reader = new StreamReader(filestream, Encoding.GetEncoding(IsoDef)))
+                using (var reader = new StreamReader(filestream, Encoding.GetEncoding(ImportEncodingName)))
                 {
                     var meta = new XmlSerializer(typeof(BellaTroData));
                     var settings = new XmlReaderSettings();
@@ -569,7 +569,7 @@ namespace EzxLib
             filestream.Seek(0, SeekOrigin.Begin);
             try
             {
-                using (var reader = new StreamReader(filestream, Encoding.GetEncoding(IsoDef)))
+                using (var reader = new StreamReader(filestream, Encoding.GetEncoding(ImportEncodingName)))
                 {
                     var meta = new XmlSerializer(typeof(EzxPart[]));
                     var settings = new XmlReaderSettings();
@@ -614,15 +614,15 @@ namespace EzxLib
             filestream.Seek(0, SeekOrigin.Begin);
             try
             {
-                using (var reader = new StreamReader(filestream, Encoding.GetEncoding(IsoDef)))
+                using (var reader = new StreamReader(filestream, Encoding.GetEncoding(ImportEncodingName)))
                 {
                     // Cannot serialize or deserialize an array with a root attribute, EzxParts.
                     var serializer = new XmlSerializer(typeof(EzxArray));
                     var settings = new XmlReaderSettings();
                     settings.CheckCharacters = false;
-                    using (var reader2 = new XmlTextReader(reader) { XmlResolver = null })
+                    using (var xmlReader = new XmlTextReader(reader) { XmlResolver = null })
                     {
-                        var ezxData = (EzxArray)serializer.Deserialize(reader2);
+                        var ezxData = (EzxArray)serializer.Deserialize(xmlReader);
                         if (ezxData == null)
                         {
                             return false;
@@ -633,7 +633,7 @@ namespace EzxLib
                         {
                             return false;
                         }
-                        reader2.Close();
+                        xmlReader.Close();
 
                         _ezxParts.AddRange(ezxData.ezxParts1);
                         return true;
@@ -678,12 +678,12 @@ namespace EzxLib
                 }
                 // The extension check ignores case, and ".EZX" is added when it is missing. For
                 // example, "wall" becomes "wall.EZX".
-                var filenafd = filename.ToLower().EndsWith(".ezx") ? filename : filename + ".EZX";
+                var fileNameWithExtension = filename.ToLower().EndsWith(".ezx") ? filename : filename + ".EZX";
                 var outputpath = "";
                 if (!string.IsNullOrEmpty(outputfolderpath))
                 {
                     // A Windows backslash separator is joined in by hand.
-                    outputpath = outputfolderpath + "\\" + filenafd;
+                    outputpath = outputfolderpath + "\\" + fileNameWithExtension;
                 }
 
                 using (var memoryStream = new MemoryStream())
