@@ -193,7 +193,6 @@ namespace EzxLib
                         // Structure names are taken from every imported part, not just this
                         // package's, so empty combinations happen and are skipped below.
                         var strucNames = _ezxParts.Select(s => s.StructureName).Distinct().OrderBy(o => o).ToArray();
-                        var maxLayerNum = _ezxParts.Where(w => w.Optionals != null).Select(s => s.Optionals.PackageLayer).Distinct().ToArray();
                         foreach (var strucname in strucNames)
                         {
                             var parts = packageParts.Where(w => w.StructureName == strucname).ToArray();
@@ -232,12 +231,12 @@ namespace EzxLib
 
                             // The overall X extent is stored as the height and the Y extent as the
                             // length, so this method treats elevation X as vertical.
-                            var height = (double)overallElevationDims.X;
+                            var height = overallElevationDims.X;
                             // For example, with the default precision of 64, a height of 92.6
                             // would be rounded to the nearest 1/64 inch, 92 38/64.
                             height = this.numHelp.Round2NearestFracInch(height, FractionalPrecision);
 
-                            var length = (double)overallElevationDims.Y;
+                            var length = overallElevationDims.Y;
                             length = this.numHelp.Round2NearestFracInch(length, FractionalPrecision);
 
                             this.Add3dDims2Parts(parts);
@@ -254,7 +253,7 @@ namespace EzxLib
                             var planviewPolyGroup = parts.Select(s => s.PlanviewPoints.Select(e => new PlotPoint() { X = e.X, Y = -e.Y }).ToArray()).ToArray();
                             var overallPlanviewDims = this.geometryHelp.GetOverallDimensionsOfPolygonGroup(planviewPolyGroup);
 
-                            var depth = (double)overallPlanviewDims.X;
+                            var depth = overallPlanviewDims.X;
                             depth = this.numHelp.Round2NearestFracInch(depth, FractionalPrecision);
 
                             var structure = new EzxStructure()
@@ -475,10 +474,6 @@ namespace EzxLib
             {
                 using (var reader = new StreamReader(filestream, Encoding.GetEncoding(ImportEncodingName)))
                 {
-                    var meta = new XmlSerializer(typeof(BellaTroData));
-                    var settings = new XmlReaderSettings();
-                    settings.CheckCharacters = false;
-
                     var rootAttr = new XmlRootAttribute(xmlrootname);
                     // The root name is passed in, so the same serializer code can match a given
                     // root element name.
@@ -618,8 +613,6 @@ namespace EzxLib
                 {
                     // Cannot serialize or deserialize an array with a root attribute, EzxParts.
                     var serializer = new XmlSerializer(typeof(EzxArray));
-                    var settings = new XmlReaderSettings();
-                    settings.CheckCharacters = false;
                     using (var xmlReader = new XmlTextReader(reader) { XmlResolver = null })
                     {
                         var ezxData = (EzxArray)serializer.Deserialize(xmlReader);
