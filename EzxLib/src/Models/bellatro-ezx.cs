@@ -462,8 +462,7 @@ namespace EzxLib.Models
                                     if (!string.IsNullOrEmpty(r.FillHex)) clr = ColorTranslator.FromHtml(r.FillHex);
                                     using (Brush brsh = new SolidBrush(clr))
                                     {
-                                        using (Pen pen = new (brsh))
-                                            graphics.FillRectangle(brsh, rct);
+                                        graphics.FillRectangle(brsh, rct);
                                     }
                                 }
                                 ImageConverter converter = new ();
