@@ -174,7 +174,6 @@ namespace EzxLib.Models
         public double PartLayerXPos { get; set; }
     }
 
-    // Consolidated classes
     [XmlRoot(ElementName = "rect")]
     public class rect {
         [XmlAttribute(AttributeName="width")]
