@@ -323,7 +323,7 @@ namespace GeometryHelper
         /// caller's list has its entries replaced, because RotatePolygon writes into the list it is
         /// given.
         /// </summary>
-        public List<PlotPoint> LayPolygonFlat(List<PlotPoint> points, PlotPoint rotationPoint = null, bool setquandrandzero = true)
+        public List<PlotPoint> LayPolygonFlat(List<PlotPoint> points, PlotPoint rotationPoint = null, bool setquadrantzero = true)
         {
             try
             {
@@ -348,7 +348,7 @@ namespace GeometryHelper
                     points = RotatePolygon(points, angletorotate, rotationPoint);
                     pslope = GetPolygonSlope(points);
                 }
-                if (setquandrandzero) points = ZeroQuandrant(points);
+                if (setquadrantzero) points = ZeroQuadrant(points);
                 return points;
             }
             catch
@@ -583,7 +583,7 @@ namespace GeometryHelper
         /// New points are built with the smallest X and Y at 0, and the input is left alone. An
         /// empty or null list gives an empty list.
         /// </summary>
-        public List<PlotPoint> ZeroQuandrant(List<PlotPoint> points)
+        public List<PlotPoint> ZeroQuadrant(List<PlotPoint> points)
         {
             try
             {
@@ -707,7 +707,7 @@ namespace GeometryHelper
                     };
                 }
 
-                return ZeroQuandrant(plotPoints.ToList());
+                return ZeroQuadrant(plotPoints.ToList());
             }
             catch
             {
@@ -727,7 +727,7 @@ namespace GeometryHelper
                         Y = original[i].Y
                     };
                 }
-                return ZeroQuandrant(plotPoints.ToList());
+                return ZeroQuadrant(plotPoints.ToList());
             }
             catch
             {
@@ -1246,12 +1246,12 @@ namespace GeometryHelper
             }
             return new PlotPoint();
         }
-        public double GetSideLengthOpositeAngle(double angle, double hypoteneuse)
+        public double GetSideLengthOppositeAngle(double angle, double hypotenuse)
         {
             try
             {
                 double gp = Math.Sin(Degrees2Radians(angle));
-                return hypoteneuse * gp;
+                return hypotenuse * gp;
             }
             catch
             {
