@@ -452,17 +452,17 @@ namespace GeometryHelper
             {
 
                 double mainangle = 0;
-                double outangle = GetSlope(point1, point2, 3);
+                double slope = GetSlope(point1, point2, 3);
 
-                double a = Slope2Degrees(outangle);
+                double segmentAngle = Slope2Degrees(slope);
 
-                double b = mainangle - a;
+                double cutAngle = mainangle - segmentAngle;
                 
-                b = (b > 0) ? (b - 90) : (b + 90);
+                cutAngle = (cutAngle > 0) ? (cutAngle - 90) : (cutAngle + 90);
 
-                b = numHelper.CutMyDoubleByDecimalLength(b, decimalcutoff);
-                b = Math.Round(b, decimalcutoff);
-                return b;
+                cutAngle = numHelper.CutMyDoubleByDecimalLength(cutAngle, decimalcutoff);
+                cutAngle = Math.Round(cutAngle, decimalcutoff);
+                return cutAngle;
             }
             catch
             {
@@ -565,8 +565,8 @@ namespace GeometryHelper
             {
                 if (double.IsInfinity(slope)) return 90;
                 if (double.IsNaN(slope)) return 0;
-                double adg = Math.Atan(slope);
-                return RadianToDegree(adg);
+                double radians = Math.Atan(slope);
+                return RadianToDegree(radians);
             }
             catch
             {
@@ -744,12 +744,12 @@ namespace GeometryHelper
             try
             {
                 double mainangle = Slope2Degrees(mainslope);
-                double outangle = GetSlope(point1, point2);
-                double inner = Slope2Degrees(outangle);
-                double curan = mainangle - inner;
+                double slope = GetSlope(point1, point2);
+                double segmentAngle = Slope2Degrees(slope);
+                double cutAngle = mainangle - segmentAngle;
 
-                curan = curan > 0 ? curan - 90 : curan + 90;
-                return curan;
+                cutAngle = cutAngle > 0 ? cutAngle - 90 : cutAngle + 90;
+                return cutAngle;
             }
             catch
             {
@@ -992,7 +992,7 @@ namespace GeometryHelper
                                                 X = Math.Round(s.X),
                                                 Y = Math.Round(s.Y)
                                             }).OrderBy(o => o.X).ThenByDescending(o => o.Y).ToList();
-                List<PlotPoint> truevalidScript = new List<PlotPoint>();
+                List<PlotPoint> gaps = new List<PlotPoint>();
                 validPts.Insert(0, new PlotPoint() { X = 0, Y = 0 });
                 validPts.Add(new PlotPoint() { X = highboundary, Y = highboundary });
                 for (int i = 0; i < validPts.Count; i++)
@@ -1051,9 +1051,9 @@ namespace GeometryHelper
                     if (diff <= 0) continue;
                     if (truesgm.X < lowboundary) continue;
                     if (truesgm.Y > highboundary) continue;
-                    truevalidScript.Add(truesgm);
+                    gaps.Add(truesgm);
                 }
-                return truevalidScript;
+                return gaps;
             }
             catch { }
             return new List<PlotPoint>();
@@ -1070,9 +1070,9 @@ namespace GeometryHelper
         {
             try
             {
-                Tuple<double, double, double> dimstouple = new Tuple<double, double, double>(0, 0, 0);
-                if (planviewpoints == null) return dimstouple;
-                if (elevationpoints == null) return dimstouple;
+                Tuple<double, double, double> dimsTuple = new Tuple<double, double, double>(0, 0, 0);
+                if (planviewpoints == null) return dimsTuple;
+                if (elevationpoints == null) return dimsTuple;
                 List<double> elevDims = new List<double>();
                 List<double> planViewDims = new List<double>();
 
@@ -1093,15 +1093,15 @@ namespace GeometryHelper
 
                 if (elevationpoints.Length != 0)
                 {
-                    double minX = elevationpoints.Max(m => m.X);
-                    double maxX = elevationpoints.Min(m => m.X);
-                    double xxx = minX - maxX;
-                    elevDims.Add(xxx);
+                    double maxX = elevationpoints.Max(m => m.X);
+                    double minX = elevationpoints.Min(m => m.X);
+                    double xExtent = maxX - minX;
+                    elevDims.Add(xExtent);
 
-                    double minY = elevationpoints.Max(m => m.Y);
-                    double maxY = elevationpoints.Min(m => m.Y);
-                    double yyy = minY - maxY;
-                    elevDims.Add(yyy);
+                    double maxY = elevationpoints.Max(m => m.Y);
+                    double minY = elevationpoints.Min(m => m.Y);
+                    double yExtent = maxY - minY;
+                    elevDims.Add(yExtent);
                 }
 
 
@@ -1114,39 +1114,39 @@ namespace GeometryHelper
                 }
 
 
-                double minaaa = 0;
-                double minbbb = 0;
+                double planMin = 0;
+                double planMax = 0;
 
                 if (planviewpoints.Length != 0)
                 {
-                    double minXa = planviewpoints.Max(m => m.X);
-                    double maxXa = planviewpoints.Min(m => m.X);
-                    double xxxa = minXa - maxXa;
+                    double planMaxX = planviewpoints.Max(m => m.X);
+                    double planMinX = planviewpoints.Min(m => m.X);
+                    double planXExtent = planMaxX - planMinX;
                     // The plan X extent becomes the length when it is at least the longest
                     // elevation extent; otherwise it joins the cross-size candidates. The plan Y
                     // extent is always a candidate.
-                    if (xxxa >= lengthmm)
+                    if (planXExtent >= lengthmm)
                     {
-                        lengthmm = xxxa;
+                        lengthmm = planXExtent;
                     }
                     else
                     {
-                        planViewDims.Add(xxxa);
+                        planViewDims.Add(planXExtent);
                     }
 
-                    double minYa = planviewpoints.Max(m => m.Y);
-                    double maxYa = planviewpoints.Min(m => m.Y);
-                    double yyya = minYa - maxYa;
-                    planViewDims.Add(yyya);
+                    double planMaxY = planviewpoints.Max(m => m.Y);
+                    double planMinY = planviewpoints.Min(m => m.Y);
+                    double planYExtent = planMaxY - planMinY;
+                    planViewDims.Add(planYExtent);
                 }
                 if (planViewDims.Count > 0)
                 {
-                    minaaa = planViewDims.Min();
-                    minbbb = planViewDims.Max();
+                    planMin = planViewDims.Min();
+                    planMax = planViewDims.Max();
                 }
 
                 planViewDims = planViewDims.Where(w => w < lengthmm).ToList();
-                double[] alldims = new double[] { minw, maxw, minaaa, minbbb };
+                double[] alldims = new double[] { minw, maxw, planMin, planMax };
                 // Only values strictly below the length survive, and duplicates collapse. A square
                 // section such as 100 by 100 therefore yields one value, and both cross sizes come
                 // out equal. With no candidates both stay 0.
@@ -1192,9 +1192,9 @@ namespace GeometryHelper
                     if (has2sides && refwxl.X != pvmin) pvmin = refwxl.X;
 
                 }
-                dimstouple = new Tuple<double, double, double>(pvmin, prmax, lengthmm);
+                dimsTuple = new Tuple<double, double, double>(pvmin, prmax, lengthmm);
 
-                return dimstouple;
+                return dimsTuple;
             }
             catch
             {
@@ -1230,16 +1230,16 @@ namespace GeometryHelper
                 PlotPoint[] jointpolygon = polygons.SelectMany(sm => sm).ToArray();
                 if (jointpolygon == null) return new PlotPoint();
                 if (jointpolygon.Length == 0) return new PlotPoint();
-                double maxE = polygons.SelectMany(sm => sm).Max(m => m.Y);
-                double minE = polygons.SelectMany(sm => sm).Min(m => m.Y);
+                double maxY = polygons.SelectMany(sm => sm).Max(m => m.Y);
+                double minY = polygons.SelectMany(sm => sm).Min(m => m.Y);
 
-                double maxY = maxE - minE;
+                double yExtent = maxY - minY;
 
-                double maxS = polygons.SelectMany(sm => sm).Max(m => m.X);
-                double minS = polygons.SelectMany(sm => sm).Min(m => m.X);
-                double maxX = maxS - minS;
+                double maxX = polygons.SelectMany(sm => sm).Max(m => m.X);
+                double minX = polygons.SelectMany(sm => sm).Min(m => m.X);
+                double xExtent = maxX - minX;
 
-                return new PlotPoint() { X = maxY, Y = maxX };
+                return new PlotPoint() { X = yExtent, Y = xExtent };
             }
             catch
             {
@@ -1273,13 +1273,13 @@ namespace GeometryHelper
                 List<PolygonSide> sides = GetPolygonSides(dataPoints);
                 PolygonSide longsides = GetLongestSide(sides.ToList());
 
-                double intendedmaxy = new double[] { longsides.PointA.Y, longsides.PointB.Y }.Min();
-                double curmaxy = dataPoints.Min(m => m.Y);
+                double intendedMinY = new double[] { longsides.PointA.Y, longsides.PointB.Y }.Min();
+                double currentMinY = dataPoints.Min(m => m.Y);
 
 
 
 
-                if (intendedmaxy != curmaxy)
+                if (intendedMinY != currentMinY)
                 {
                     dataPoints = FlipVertically(dataPoints);
                 }
