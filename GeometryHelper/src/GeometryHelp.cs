@@ -174,7 +174,7 @@ namespace GeometryHelper
                     //Check if this side is perpendicular to any other side
                     foreach (PolygonSide otherSide in sides)
                     {
-                        if ((object)side == (object)otherSide) continue;
+                        if (side == otherSide) continue;
                         var perpendicular = ArePerpendicular(side, otherSide);
                         if (perpendicular.HasValue && perpendicular.Value)
                         {
@@ -203,9 +203,7 @@ namespace GeometryHelper
 
                 double radians = Math.Abs(angle * (Math.PI / 180));
 
-                double newWidth = itemwidth;
-
-                double xCosine = Convert.ToDouble(Math.Cos(radians));
+                double xCosine = Math.Cos(radians);
                 return itemwidth / xCosine;
             }
             catch
@@ -259,8 +257,7 @@ namespace GeometryHelper
                 List<PolygonSide> sides = GetPolygonSides(polygonpoints);
                 PolygonSide longsides = GetLongestSide(sides);
                 if (longsides == null) return 0;
-                double slope = GetSlope(longsides.PointA, longsides.PointB);
-                return slope;
+                return GetSlope(longsides.PointA, longsides.PointB);
             }
             catch
             {
@@ -420,8 +417,7 @@ namespace GeometryHelper
             {
                 if (distance <= 0) return null;
                 double angletan = Math.Tan(Degrees2Radians(angle));
-                double linearcut = Math.Sqrt((double)((distance * angletan) * (distance * angletan) + (distance * distance)));
-                return linearcut;
+                return Math.Sqrt((distance * angletan) * (distance * angletan) + (distance * distance));
             }
             catch
             {
@@ -1022,7 +1018,6 @@ namespace GeometryHelper
                 validPts = (from o in validPts
                             orderby o.X, o.Y
                             select o).ToList();
-                double highestV = 0;
                 for (int i = 0; i < validPts.Count - 1; i++)
                 {
                     var datapoint = validPts[i];
@@ -1047,7 +1042,6 @@ namespace GeometryHelper
                         X = xo,
                         Y = xo + diff
                     };
-                    if (distfromxo > highestV) highestV = distfromxo;
                     if (diff <= 0) continue;
                     if (truesgm.X < lowboundary) continue;
                     if (truesgm.Y > highboundary) continue;
