@@ -50,7 +50,7 @@ namespace GeometryHelper.Models
             {
                 try
                 {
-                    return this.GeometryHelper.GetSlope(PointA, PointB, 4);
+                    return this.geometryHelp.GetSlope(PointA, PointB, 4);
                 }
                 catch (Exception ex) { }
                 return 0;
@@ -62,7 +62,7 @@ namespace GeometryHelper.Models
             {
                 try
                 {
-                    return this.GeometryHelper.Slope2Degrees(this.Slope);
+                    return this.geometryHelp.Slope2Degrees(this.Slope);
                 }
                 catch (Exception ex) { }
                 return 0;
@@ -74,8 +74,8 @@ namespace GeometryHelper.Models
             {
                 try
                 {
-                    double angle0 = this.GeometryHelper.Slope2Degrees(this.Slope);
-                    return this.GeometryHelper.ComputeAngleFrom90Degrees(angle0);
+                    double angle0 = this.geometryHelp.Slope2Degrees(this.Slope);
+                    return this.geometryHelp.ComputeAngleFrom90Degrees(angle0);
                 }
                 catch (Exception ex) { }
                 return 0;
@@ -147,6 +147,6 @@ namespace GeometryHelper.Models
         /// <summary>
         /// Each side holds its own helper instance.
         /// </summary>
-        GeometryHelp GeometryHelper = new GeometryHelp();
+        GeometryHelp geometryHelp = new GeometryHelp();
     }
 }
