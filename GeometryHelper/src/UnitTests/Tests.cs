@@ -34,9 +34,9 @@ namespace GeometryHelper.UnitTests
                 var res = new List<string>();
                 foreach (var p in points)
                 {
-                    var t = geometryHelp.PointOnLineSegment(start, end, p, 0.000001, true);
+                    var onSegment = geometryHelp.PointOnLineSegment(start, end, p, 0.000001, true);
                     // Each point gets one result line, in the same order as the points array.
-                    res.Add(string.Format("({0}, {1}) is on segment: {2}", p.X, p.Y, t));
+                    res.Add(string.Format("({0}, {1}) is on segment: {2}", p.X, p.Y, onSegment));
                 }
 
 
