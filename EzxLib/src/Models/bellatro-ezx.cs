@@ -174,7 +174,6 @@ namespace EzxLib.Models
         public double PartLayerXPos { get; set; }
     }
 
-    // Consolidated classes
     [XmlRoot(ElementName = "rect")]
     public class rect {
         [XmlAttribute(AttributeName="width")]
@@ -462,8 +461,7 @@ namespace EzxLib.Models
                                     if (!string.IsNullOrEmpty(r.FillHex)) clr = ColorTranslator.FromHtml(r.FillHex);
                                     using (Brush brsh = new SolidBrush(clr))
                                     {
-                                        using (Pen pen = new (brsh))
-                                            graphics.FillRectangle(brsh, rct);
+                                        graphics.FillRectangle(brsh, rct);
                                     }
                                 }
                                 ImageConverter converter = new ();
