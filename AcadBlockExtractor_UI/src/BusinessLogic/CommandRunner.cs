@@ -49,7 +49,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
 
         [CommandMethod("RLO")]
         [CommandDescription("Runs the RLO 'Robotic Layout Optimization' which prepares and optimizes data for devices that utilize robotic vehicles to print construction layouts onto foundations.")]
-        public static async Task CustomBlockExtractByCommand()
+        public static async Task RloPrepByCommand()
         {
             try
             {
