@@ -29,14 +29,12 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.AlignToGrid
         {
             get
             {
-                AlignToGridProps machineOutputProps = new()
+                AlignToGridProps alignToGridProps = new()
                 {
                     setup_ModelCleanup = _settingsService.setupModelCleanup,
                 };
 
-                var stampFilters = new SetupMetaData_ExtractOutput(machineOutputProps.setup_ModelCleanup);
-
-                return stampFilters;
+                return new SetupMetaData_ExtractOutput(alignToGridProps.setup_ModelCleanup);
             }
         }
 

@@ -47,9 +47,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
                     setup_DataExtractOutput = _settingsService.setupExtractionOutput
                 };
 
-                SetupMetaData_ExtractOutput setupMetaData_DataExtractOutput = new(DataExtractOutputProps.setup_DataExtractOutput);
-
-                return setupMetaData_DataExtractOutput;
+                return new SetupMetaData_ExtractOutput(DataExtractOutputProps.setup_DataExtractOutput);
             }
         }
 

@@ -28,9 +28,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.Epm
                     setup_Epm = _settingsService.setupEpm
                 };
 
-                SetupElevPointMapMetadata SetupElevPointMapMetadata = new(EpmProps.setup_Epm);
-
-                return SetupElevPointMapMetadata;
+                return new SetupElevPointMapMetadata(EpmProps.setup_Epm);
             }
         }
 

@@ -25,8 +25,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.RloPrep
                 {
                     setup_RloLayout = _settingsService.setupRloLayout,
                 };
-                var metadata = new SetupRloPrepMetadata(rp.setup_RloLayout);
-                return metadata;
+                return new SetupRloPrepMetadata(rp.setup_RloLayout);
             }
         }
 
