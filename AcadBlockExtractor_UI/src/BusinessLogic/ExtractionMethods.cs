@@ -772,9 +772,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                 window_ProcessStat.BringIntoView();
                 window_ProcessStat.Focus();
 
-                var objectIds = result_a.Value.GetObjectIds();
-
-                return objectIds;
+                return result_a.Value.GetObjectIds();
             }
             catch (System.Exception)
             {

@@ -119,8 +119,7 @@ internal class IconHelper
 				// GDI+ keeps reading from its source stream, and this one is disposed when the
 				// method returns, so the image is copied into a bitmap of its own.
 				using var png = System.Drawing.Image.FromStream(outStream);
-				var bitmap = new Bitmap(png);
-				return bitmap;
+				return new Bitmap(png);
 			}
 		}
 		catch (Exception ex)

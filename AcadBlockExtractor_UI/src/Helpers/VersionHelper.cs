@@ -23,8 +23,7 @@ namespace AcadBlockExtractor_UI.Helpers
                     VersionHelper.GetVersion();
                 }
 
-                string str = $"Version: {versionText}";
-                return str;
+                return $"Version: {versionText}";
             }
         }
 

@@ -26,8 +26,7 @@ internal class BitmapImageHelper
 			bi.CacheOption = BitmapCacheOption.OnLoad;
 			bi.EndInit();
 
-			var img = PngImageToBitmap(bi);
-			return img;
+			return PngImageToBitmap(bi);
 		}
 		catch (Exception ex)
 		{

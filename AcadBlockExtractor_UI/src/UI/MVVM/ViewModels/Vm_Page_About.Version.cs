@@ -50,9 +50,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels
             {
                 // Assigned through SetProperty so a bound view updates. If VersionHelper throws,
                 // an alert is shown and VersionTitle keeps its empty initial value.
-                string answer = VersionHelper.GetVersion();
-                
-                VersionTitle = answer;
+                VersionTitle = VersionHelper.GetVersion();
             }
             catch (System.Exception ex)
             {

@@ -94,16 +94,14 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
         {
             get
             {
-                string p = $"{ProdName} is a program that provides specialized tool for automating, optimizing, and enhancing tasks associated with construction work both on and off job sites.";
-                return p;
+                return $"{ProdName} is a program that provides specialized tool for automating, optimizing, and enhancing tasks associated with construction work both on and off job sites.";
             }
         }
         public static string UpdatesInfo
         {
             get
             {
-                string u = $"Version information and updates for {ProdName} are listed on it's web site's versions page.";
-                return u;
+                return $"Version information and updates for {ProdName} are listed on it's web site's versions page.";
             }
         }
 
@@ -200,10 +198,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
         {
             try
             {
-                string link = DownloadsLink;
-
                 // Opens the downloads page with the system's default handler for the link.
-                Process.Start(link);
+                Process.Start(DownloadsLink);
             }
             catch (System.Exception ex)
             {

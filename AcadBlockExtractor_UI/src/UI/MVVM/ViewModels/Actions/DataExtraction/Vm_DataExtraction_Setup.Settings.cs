@@ -79,8 +79,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
                 }
                 else
                 {
-                    string p = $"Properties: {SelectedBlockInfo!.PropNamesDetected}";
-                    return p;
+                    return $"Properties: {SelectedBlockInfo!.PropNamesDetected}";
                 }
             }
         }
@@ -100,8 +99,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
 
                     // Hidden rather than Collapsed, so the detail area keeps its layout space when
                     // no block is selected.
-                    var vis = SelectedBlockInfo != null ? Visibility.Visible : Visibility.Hidden;
-                    IsBlockSelected = vis;
+                    IsBlockSelected = SelectedBlockInfo != null ? Visibility.Visible : Visibility.Hidden;
                     OnPropertyChanged(nameof(IsBlockSelected));
 
                     OnPropertyChanged(nameof(PropNamesAvailable));
