@@ -115,18 +115,18 @@ namespace AcadBlockExtractor_UI
                 var ent = (Entity)tr.GetObject(entId, OpenMode.ForRead);
 
                 // 1) Prefer explicit Notes Xrecord by common keys
-                var rName = new string[] { "Notes", "Documentation", "DocNotes" };
+                var noteKeys = new string[] { "Notes", "Documentation", "DocNotes" };
                 if (!ent.ExtensionDictionary.IsNull)
                 {
                     var xDict = (DBDictionary)tr.GetObject(ent.ExtensionDictionary, OpenMode.ForRead);
 
                     // Keys are tried in this fixed order, so "Notes" beats "Documentation" when
                     // both hold text.
-                    foreach (var rn in rName)
+                    foreach (var key in noteKeys)
                     {
-                        if (xDict.Contains(rn))
+                        if (xDict.Contains(key))
                         {
-                            var xrec = (Xrecord)tr.GetObject(xDict.GetAt(rn), OpenMode.ForRead);
+                            var xrec = (Xrecord)tr.GetObject(xDict.GetAt(key), OpenMode.ForRead);
                             using (var data = xrec?.Data) notes = FirstStringFromResultBuffer(data);
                             // A keyed Xrecord holding only empty or whitespace strings does not
                             // end the search; the scan goes on.

@@ -620,23 +620,23 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                         // Numbering runs only when a start object was chosen, and it runs before
                         // the tables are added. The tag ids it writes are therefore already in
                         // place when the tables and the output file are built.
-                        var processingResult1 = await extractorMethodHub.NumberClockwise(db, objectId_start, objectIds);
+                        var numberingResult = await extractorMethodHub.NumberClockwise(db, objectId_start, objectIds);
 
-                        if (processingResult1 == null)
+                        if (numberingResult == null)
                         {
                             var err = "Failed. Reason unknown.";
 
-                            processingResult1 = new ProcessingResult();
-                            processingResult1.ErrorMessages.Add(err);
-                            return processingResult1;
+                            numberingResult = new ProcessingResult();
+                            numberingResult.ErrorMessages.Add(err);
+                            return numberingResult;
                         }
 
                         // The caller joins and shows the returned messages.
-                        if (processingResult1.ErrorMessages.Count > 0)
+                        if (numberingResult.ErrorMessages.Count > 0)
                         {
-                            return processingResult1;
+                            return numberingResult;
                         }
-                        outcome.Messages.Add("Action: Generate Tag Id's:  " + processingResult1.SuccessText);
+                        outcome.Messages.Add("Action: Generate Tag Id's:  " + numberingResult.SuccessText);
                     }
 
 
@@ -756,14 +756,14 @@ namespace AcadBlockExtractor_UI.BusinessLogic
             try
             {
                 // Ask the user to select objects
-                var result_a = extractorMethodHub.UserSelectObjects(instruct);
+                var selection = extractorMethodHub.UserSelectObjects(instruct);
 
-                if (result_a == null)
+                if (selection == null)
                 {
                     return Array.Empty<ObjectId>();
                 }
 
-                if (result_a.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
+                if (selection.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
                 {
                     return Array.Empty<ObjectId>();
                 }
@@ -772,7 +772,7 @@ namespace AcadBlockExtractor_UI.BusinessLogic
                 window_ProcessStat.BringIntoView();
                 window_ProcessStat.Focus();
 
-                return result_a.Value.GetObjectIds();
+                return selection.Value.GetObjectIds();
             }
             catch (System.Exception)
             {

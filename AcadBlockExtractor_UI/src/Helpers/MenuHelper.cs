@@ -391,12 +391,12 @@ namespace AcadBlockExtractor_UI.Helpers
                         if (parType == typeof(RibbonButton))
                         {
                             var ri = (RibbonButton)parameter;
-                            var radField = ri.CommandParameter.ToString();
+                            var commandKey = ri.CommandParameter.ToString();
 
                             // A button with no key, or an empty one, opens nothing and skips the
                             // terms and update checks.
-                            if (string.IsNullOrEmpty(radField)) return;
-                            radField = radField.ToLower();
+                            if (string.IsNullOrEmpty(commandKey)) return;
+                            commandKey = commandKey.ToLower();
 
 
                             bool userSetAccepted;
@@ -422,7 +422,7 @@ namespace AcadBlockExtractor_UI.Helpers
 
                             // Keys not listed here fall through silently after passing the terms
                             // and update checks.
-                            switch (radField)
+                            switch (commandKey)
                             {
                                 case "cmx":
                                     Window_Extract.ShowSingleton(true);

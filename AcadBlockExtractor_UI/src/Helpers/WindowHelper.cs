@@ -21,11 +21,11 @@ namespace AcadBlockExtractor_UI.Helpers
             {
                 // The main window handle is captured before the Form is created so the Load
                 // handler can use it.
-                var h = Application.MainWindow.Handle;
+                var mainWindowHandle = Application.MainWindow.Handle;
 
                 // Create a new Form (dialog) with no border and taskbar; it is disposed when the
                 // message box has closed.
-                using Form acadWindow = new Form
+                using Form ownerForm = new Form
                 {
                     StartPosition = FormStartPosition.Manual,
                     TopMost = true,
@@ -33,15 +33,15 @@ namespace AcadBlockExtractor_UI.Helpers
                     FormBorderStyle = FormBorderStyle.None 
                 };
 
-                acadWindow.Load += (s, e) =>
+                ownerForm.Load += (s, e) =>
                 {
                     // Control.FromHandle returns a managed control only for managed windows. The
                     // cast expects the AutoCAD main window to resolve to a Form.
-                    acadWindow.Owner = (Form)System.Windows.Forms.Control.FromHandle(h);
+                    ownerForm.Owner = (Form)System.Windows.Forms.Control.FromHandle(mainWindowHandle);
                 };
                
                 // Show the message box
-                res = MessageBox.Show(acadWindow, message, title, messageBoxButtons, MessageBoxIcon.Information);
+                res = MessageBox.Show(ownerForm, message, title, messageBoxButtons, MessageBoxIcon.Information);
             }
 
             catch (System.Exception ex)

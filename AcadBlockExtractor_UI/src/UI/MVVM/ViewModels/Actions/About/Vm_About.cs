@@ -63,9 +63,9 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.About
                 if (appSettingsService.setup_App == null)
                     return Visibility.Visible;
 
-                bool t = appSettingsService.setup_App.AcceptedUseTerms;
+                bool accepted = appSettingsService.setup_App.AcceptedUseTerms;
 
-                if (t)
+                if (accepted)
                 {
                     return Visibility.Hidden;
                 }

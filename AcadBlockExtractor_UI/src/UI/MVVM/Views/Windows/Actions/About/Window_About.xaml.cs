@@ -47,8 +47,8 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.About
                 // Chooses the landing page once per instance: the disclaimer while
                 // AcceptedUseTerms is false, otherwise the app info page. A hidden window keeps
                 // its chosen page, so the flag is read again only after a new instance is built.
-                bool b = appSettingsService.setup_App.AcceptedUseTerms;
-                if (b == false)
+                bool accepted = appSettingsService.setup_App.AcceptedUseTerms;
+                if (accepted == false)
                 {
                     landurl = Url_Disclaimer;
                 }
