@@ -129,7 +129,7 @@ namespace AcadBlockExtractor_UI
 
                 // The value is set through reflection, so a property of a non-string type throws
                 // here and the transaction is not committed.
-                prop.SetValue(obj, input.StringResult as string);
+                prop.SetValue(obj, input.StringResult);
                 ed.WriteMessage("\nNotes updated.");
 
                 tr.Commit();
