@@ -717,8 +717,6 @@ namespace AcadBlockExtractor_UI.BusinessLogic
         /// </summary>
         public Task RegenDrawing()
         {
-            var methodResult = new ProcessingResult();
-
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
             var ed = doc.Editor;

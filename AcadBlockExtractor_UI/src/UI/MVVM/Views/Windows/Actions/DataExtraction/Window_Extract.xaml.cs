@@ -136,7 +136,6 @@ namespace AcadBlockExtractor_UI.UI.MVVM.Views.Windows.Actions.DataExtraction
             // forms must therefore match exactly.
             try
             {
-                var response = e.WebResponse;
                 // select the menu item with the frame's CurrentSource URI:
                 HamburgerMenuControl.SetCurrentValue(HamburgerMenu.SelectedItemProperty,
                     HamburgerMenuControl.Items.OfType<MenuItem>().FirstOrDefault(x => x.NavigationDestination == e.Uri));
