@@ -47,9 +47,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
                     setup_DataExtractOutput = _settingsService.setupExtractionOutput
                 };
 
-                SetupMetaData_ExtractOutput setupMetaData_DataExtractOutput = new(DataExtractOutputProps.setup_DataExtractOutput);
-
-                return setupMetaData_DataExtractOutput;
+                return new SetupMetaData_ExtractOutput(DataExtractOutputProps.setup_DataExtractOutput);
             }
         }
 
@@ -81,8 +79,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
                 }
                 else
                 {
-                    string p = $"Properties: {SelectedBlockInfo!.PropNamesDetected}";
-                    return p;
+                    return $"Properties: {SelectedBlockInfo!.PropNamesDetected}";
                 }
             }
         }
@@ -102,8 +99,7 @@ namespace AcadBlockExtractor_UI.UI.MVVM.ViewModels.Actions.DataExtraction
 
                     // Hidden rather than Collapsed, so the detail area keeps its layout space when
                     // no block is selected.
-                    var vis = SelectedBlockInfo != null ? Visibility.Visible : Visibility.Hidden;
-                    IsBlockSelected = vis;
+                    IsBlockSelected = SelectedBlockInfo != null ? Visibility.Visible : Visibility.Hidden;
                     OnPropertyChanged(nameof(IsBlockSelected));
 
                     OnPropertyChanged(nameof(PropNamesAvailable));
