@@ -17,10 +17,10 @@ namespace AcadBlockExtractor.BusinessLogic
         {
             get
             {
-                string rv = "";
+                string methodName = "";
                 try
                 {
-                    rv = System.Reflection.MethodBase.GetCurrentMethod().Name;
+                    methodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
                 }
                 catch (System.Exception)
                 {
@@ -54,7 +54,7 @@ namespace AcadBlockExtractor.BusinessLogic
                 }
                 catch (System.Exception ex)
                 {
-                    string msg = "Acad Tools: " + rv + ": " + ex.Message;
+                    string msg = "Acad Tools: " + methodName + ": " + ex.Message;
                     ActivityHub.Instance.UpdateStatus(msg, true, false);
                 }
                 return string.Empty;

@@ -51,10 +51,10 @@ namespace AcadBlockExtractor.Models
         {
             get
             {
-                string rv = "";
+                string methodName = "";
                 try
                 {
-                    rv = System.Reflection.MethodBase.GetCurrentMethod().Name;
+                    methodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
                 }
                 catch (System.Exception)
                 {
@@ -72,7 +72,7 @@ namespace AcadBlockExtractor.Models
                 }
                 catch (System.Exception ex)
                 {
-                    string msg = "Acad Tools: " + rv + ": " + ex.Message;
+                    string msg = "Acad Tools: " + methodName + ": " + ex.Message;
                     AcadBlockExtractor.BusinessLogic.ActivityHub.Instance.UpdateStatus(msg, true, false);
                 }
 
@@ -86,10 +86,10 @@ namespace AcadBlockExtractor.Models
         {
             get
             {
-                string rv = "";
+                string methodName = "";
                 try
                 {
-                    rv = System.Reflection.MethodBase.GetCurrentMethod().Name;
+                    methodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
                 }
                 catch (System.Exception)
                 {
@@ -107,7 +107,7 @@ namespace AcadBlockExtractor.Models
                 }
                 catch (System.Exception ex)
                 {
-                    string msg = "Acad Tools: " + rv + ": " + ex.Message;
+                    string msg = "Acad Tools: " + methodName + ": " + ex.Message;
                     AcadBlockExtractor.BusinessLogic.ActivityHub.Instance.UpdateStatus(msg, true, false);
                 }
 
