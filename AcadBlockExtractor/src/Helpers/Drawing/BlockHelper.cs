@@ -319,10 +319,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     tempDbObj = tr.GetObject(objectId, forediting ? OpenMode.ForWrite : OpenMode.ForRead);
                     if (tempDbObj != null)
                     {
-                        var borType = tempDbObj.GetType();
+                        var objType = tempDbObj.GetType();
                         // An exact type comparison, so types derived from BlockReference are
                         // rejected.
-                        if (borType != typeof(BlockReference))
+                        if (objType != typeof(BlockReference))
                             return null;
 
                         var blockRef = (BlockReference)tempDbObj;
@@ -342,11 +342,11 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
                         // Uses the dynamic block definition name rather than BlockName, so
                         // anonymous dynamic copies still match their base definition.
-                        string xx = GetBlockName(blockRef, tr);
+                        string blockName = GetBlockName(blockRef, tr);
 
-                        if (!string.IsNullOrEmpty(xx))
+                        if (!string.IsNullOrEmpty(blockName))
                         {
-                            if (xx.ToLower() == name.ToLower())
+                            if (blockName.ToLower() == name.ToLower())
                             {
                                 return blockRef;
                             }
@@ -356,10 +356,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     }
                 }
             }
-            catch (Exception eee)
+            catch (Exception e)
             {
                 string baseMsg = "Acad Tools: " + currentMethodName;
-                string updateMsg = baseMsg + ": " + eee.Message;
+                string updateMsg = baseMsg + ": " + e.Message;
                 ActivityHub.Instance.UpdateStatus(updateMsg, true, false);
             }
             return null;
@@ -704,13 +704,13 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
                 // Boundary corners are stored in the order (minX,minY), (minX,maxY), (maxX,minY),
                 // (maxX,maxY). Coordinates are narrowed to float.
-                var cmMinP = new PlotPoint_Cm(min_x, min_y, 0);
-                var cmMaxP = new PlotPoint_Cm(min_x, max_y, 0);
+                var bottomLeft = new PlotPoint_Cm(min_x, min_y, 0);
+                var topLeft = new PlotPoint_Cm(min_x, max_y, 0);
 
-                var cmMinPB = new PlotPoint_Cm(max_x, max_y, 0);
-                var cmMaxPB = new PlotPoint_Cm(max_x, min_y, 0);
+                var topRight = new PlotPoint_Cm(max_x, max_y, 0);
+                var bottomRight = new PlotPoint_Cm(max_x, min_y, 0);
 
-                var newCoords = new List<PlotPoint_Cm> { cmMinP, cmMaxP, cmMaxPB, cmMinPB };
+                var newCoords = new List<PlotPoint_Cm> { bottomLeft, topLeft, bottomRight, topRight };
 
                 output.BoundaryPoints.Clear();
                 output.BoundaryPoints.AddRange(newCoords);
