@@ -501,11 +501,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                 if (row.Visible)
                                 {
                                     if (row.Bounds != null)
-                                        if (row.Bounds != null)
-                                        {
-                                            if (hasPts) pts.AddExtents(row.Bounds.Value); else pts = row.Bounds.Value;
-                                            hasPts = true;
-                                        }
+                                    {
+                                        if (hasPts) pts.AddExtents(row.Bounds.Value); else pts = row.Bounds.Value;
+                                        hasPts = true;
+                                    }
                                 }
                             }
 
@@ -514,11 +513,10 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                 if (row.Visible)
                                 {
                                     if (row.Bounds != null)
-                                        if (row.Bounds != null)
-                                        {
-                                            if (hasPts) pts.AddExtents(row.Bounds.Value); else pts = row.Bounds.Value;
-                                            hasPts = true;
-                                        }
+                                    {
+                                        if (hasPts) pts.AddExtents(row.Bounds.Value); else pts = row.Bounds.Value;
+                                        hasPts = true;
+                                    }
                                 }
                             }
 
