@@ -206,7 +206,7 @@ namespace AcadBlockExtractor.Helpers.Dex
             double fixedDist = 3;
             var min = os.CleanPoints.Min(m => m.X);
             if (min != null)
-              fixedDist = (double)min;
+              fixedDist = min;
 
             // The label's start is shifted by half its width. For example, a minimum X of 4 with a
             // width of 2 gives a distance of 5.
@@ -652,7 +652,6 @@ namespace AcadBlockExtractor.Helpers.Dex
         {
           // Infos are lettered in order along the part by DistToMark.
           var attachmentInfos = buildPart.AllAttInfos.OrderBy(o => o.DistToMark).ToArray();
-          StringHelp sh = new StringHelp();
           NumHelp nh = new NumHelp();
           for (int i=0;i< attachmentInfos.Length;i++)
           {

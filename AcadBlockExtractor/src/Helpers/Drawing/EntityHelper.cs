@@ -112,8 +112,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     if (t0 != entityType)
                         return null;
                 }
-                Models.EntityInfo result1 = EntityToEntityInfo(acEnt);
-                return result1;
+                return EntityToEntityInfo(acEnt);
             }
             catch (System.Exception) { }
             return null;
@@ -202,18 +201,14 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 if (t0 == typeof(Polyline))
                 {
                     Polyline line = entity as Polyline;
-                    Point2d left = new Point2d(line.StartPoint.X, line.StartPoint.Y);
-                    ret.StartPoint = left;
-                    left = new Point2d(line.EndPoint.X, line.EndPoint.Y);
-                    ret.EndPoint = left;
+                    ret.StartPoint = new Point2d(line.StartPoint.X, line.StartPoint.Y);
+                    ret.EndPoint = new Point2d(line.EndPoint.X, line.EndPoint.Y);
                 }
                 else if (t0 == typeof(Line))
                 {
                     Line line = entity as Line;
-                    Point2d left = new Point2d(line.StartPoint.X, line.StartPoint.Y);
-                    ret.StartPoint = left;
-                    left = new Point2d(line.EndPoint.X, line.EndPoint.Y);
-                    ret.EndPoint = left;
+                    ret.StartPoint = new Point2d(line.StartPoint.X, line.StartPoint.Y);
+                    ret.EndPoint = new Point2d(line.EndPoint.X, line.EndPoint.Y);
                 }
                 else if (t0 == typeof(DBText))
                 {

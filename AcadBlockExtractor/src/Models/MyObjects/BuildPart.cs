@@ -335,7 +335,6 @@ namespace AcadBlockExtractor.Models.MyObjects
                     col.AddRange(this.AttachedInfos_Primary);
                     col.AddRange(this.AttachedInfos_Secondary);
                     col.AddRange(this.AttachedInfos_FixedLabels);
-                    var w = col.OrderBy(o => o.DistToMark).ToArray();
                     return col.ToArray();
                 }
                 catch (Exception e)
