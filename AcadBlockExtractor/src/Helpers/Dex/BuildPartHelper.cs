@@ -476,7 +476,7 @@ namespace AcadBlockExtractor.Helpers.Dex
         {
           if (interceptPoints.Count == 1)
           {
-            List<PlotPoint> aa = new List<PlotPoint>
+            List<PlotPoint> hostPoints = new List<PlotPoint>
             {
               new PlotPoint
               {
@@ -490,13 +490,13 @@ namespace AcadBlockExtractor.Helpers.Dex
               }
             };
 
-            var bb = geometryHelp.GetPointsOnLineSegment(a, b, aa, tolerance);
-            if (bb.Count == 1)
+            var hostPointsOnAtt = geometryHelp.GetPointsOnLineSegment(a, b, hostPoints, tolerance);
+            if (hostPointsOnAtt.Count == 1)
             {
               List<PlotPoint_Cm> scribePoints = new List<PlotPoint_Cm>
               {
                 new PlotPoint_Cm( interceptPoints[0].X, interceptPoints[0].Y, 0),
-                new PlotPoint_Cm( bb[0].X, bb[0].Y, 0)
+                new PlotPoint_Cm( hostPointsOnAtt[0].X, hostPointsOnAtt[0].Y, 0)
               };
 
               interceptPoints_Scribemark = scribePoints.ToArray();
@@ -572,7 +572,7 @@ namespace AcadBlockExtractor.Helpers.Dex
             label.FixedWidth = AttSide.Length;
 
             // For example, a width of 1.5 gives a gap of 0.5.
-            double halfGap =  label.AttachmentWidth / 3;
+            double gap =  label.AttachmentWidth / 3;
 
 
             if (label.IsEndToSide)
@@ -605,13 +605,13 @@ namespace AcadBlockExtractor.Helpers.Dex
               {
                 label.Text = attachmentDirection.Symbol;
                 label.FixedDistToCenter = label.DistToCenter;
-                label.FixedDistToCenter -= halfGap;
+                label.FixedDistToCenter -= gap;
               }
               else if (attachmentDirection == AttachmentDirections.Left)
               {
                 label.Text = attachmentDirection.Symbol;
                 label.FixedDistToCenter = 0.125;
-                label.FixedDistToCenter += halfGap;
+                label.FixedDistToCenter += gap;
               }
 
               LabelsToAddTo.Add(label);
