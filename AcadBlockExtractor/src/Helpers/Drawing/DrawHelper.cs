@@ -23,12 +23,12 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
         internal static ObjectId? DrawLine(Point2d startPoint, Point2d endPoint, LineInfo lineInfo)
         {
-            Document doc3 = Application.DocumentManager.MdiActiveDocument;
-            Database db = doc3.Database;
-            Editor ed = doc3.Editor;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Database db = doc.Database;
+            Editor ed = doc.Editor;
             try
             {
-                using (DocumentLock docLock = doc3.LockDocument())
+                using (DocumentLock docLock = doc.LockDocument())
                 {
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
@@ -41,8 +41,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             {
                                 line.SetLayerId(lineInfo.LayerId, true);
 
-                                var tr = trans.GetObject(db.BlockTableId, OpenMode.ForWrite) as BlockTable;
-                                var curRef = trans.GetObject(tr[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
+                                var bt = trans.GetObject(db.BlockTableId, OpenMode.ForWrite) as BlockTable;
+                                var curRef = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                                 curRef.AppendEntity(line);
                                 trans.AddNewlyCreatedDBObject(line, true);
                                 // The commit happens before ObjectId is read; the id is assigned
@@ -81,12 +81,12 @@ namespace AcadBlockExtractor.Helpers.Drawing
         }
         internal static ObjectId? DrawCircle(Point2d centerPoint, double radius, ObjectId layerId)
         {
-            Document doc3 = Application.DocumentManager.MdiActiveDocument;
-            Database db = doc3.Database;
-            Editor ed = doc3.Editor;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Database db = doc.Database;
+            Editor ed = doc.Editor;
             try
             {
-                using (DocumentLock docLock = doc3.LockDocument())
+                using (DocumentLock docLock = doc.LockDocument())
                 {
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
@@ -98,8 +98,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
                                 circle.Center = new Point3d(centerPoint.X, centerPoint.Y, 0);
                                 circle.SetLayerId(layerId, true);
 
-                                var tr = trans.GetObject(db.BlockTableId, OpenMode.ForWrite) as BlockTable;
-                                var curRef = trans.GetObject(tr[BlockTableRecord.ModelSpace],
+                                var bt = trans.GetObject(db.BlockTableId, OpenMode.ForWrite) as BlockTable;
+                                var curRef = trans.GetObject(bt[BlockTableRecord.ModelSpace],
                                     OpenMode.ForWrite) as BlockTableRecord;
                                 curRef.AppendEntity(circle);
                                 trans.AddNewlyCreatedDBObject(circle, true);
@@ -149,8 +149,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
             catch (System.Exception ex)
             {
                 string methName = MethodBase.GetCurrentMethod().Name;
-                string erroMsg = "Acad Tools: " + methName;
-                string errMsg = erroMsg + ": " + ex.Message;
+                string errorMsg = "Acad Tools: " + methName;
+                string errMsg = errorMsg + ": " + ex.Message;
                 ActivityHub.Instance.UpdateStatus(errMsg);
             }
         }
@@ -175,22 +175,22 @@ namespace AcadBlockExtractor.Helpers.Drawing
             catch (System.Exception ex)
             {
                 string methName = MethodBase.GetCurrentMethod().Name;
-                string erroMsg = "Acad Tools: " + methName;
-                string errMsg = erroMsg + ": " + ex.Message;
+                string errorMsg = "Acad Tools: " + methName;
+                string errMsg = errorMsg + ": " + ex.Message;
                 ActivityHub.Instance.UpdateStatus(errMsg);
             }
         }
         internal static void TraceOverLine(ObjectId objectId, bool deleteLine, ObjectId saveTolayerId)
         {
-            Document doc3 = Application.DocumentManager.MdiActiveDocument;
-            Database db = doc3.Database;
-            Editor ed = doc3.Editor;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Database db = doc.Database;
+            Editor ed = doc.Editor;
             try
             {
                 string methName = MethodBase.GetCurrentMethod().Name;
 
                 List<LineInfo> lineInfos = new List<LineInfo>();
-                using (DocumentLock docLock = doc3.LockDocument())
+                using (DocumentLock docLock = doc.LockDocument())
                 {
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
@@ -290,7 +290,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 methName = MethodBase.GetCurrentMethod().Name;
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
 
             }
@@ -382,7 +382,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 methName = MethodBase.GetCurrentMethod().Name;
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
 
             }
@@ -446,7 +446,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 methName = MethodBase.GetCurrentMethod().Name;
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
 
             }
@@ -469,11 +469,11 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 // a) Ahead the other line
                 // b) After the other line
                 // c) Joins the other line
-                bool isCollinear = ArePointsClose(line1.StartPoint3d, line2.EndPoint3d, tolerance) ||
+                bool endsMeet = ArePointsClose(line1.StartPoint3d, line2.EndPoint3d, tolerance) ||
                     ArePointsClose(line1.EndPoint3d, line2.StartPoint3d, tolerance) ||
                     ArePointsClose(line1.StartPoint3d, line2.EndPoint3d, tolerance) ||
                     ArePointsClose(line1.EndPoint3d, line2.StartPoint3d, tolerance);
-                if (!isCollinear)
+                if (!endsMeet)
                 {
                     // Catches overlapping or contained collinear segments and ends that meet the
                     // other segment away from its endpoints.
@@ -500,7 +500,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 methName = MethodBase.GetCurrentMethod().Name;
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
 
             }
@@ -559,8 +559,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
             catch (Exception ex)
             {
                 string methName = MethodBase.GetCurrentMethod().Name;
-                string erroMsg = "Acad Tools: " + methName;
-                string errMsg = erroMsg + ": " + ex.Message;
+                string errorMsg = "Acad Tools: " + methName;
+                string errMsg = errorMsg + ": " + ex.Message;
                 ActivityHub.Instance.UpdateStatus(errMsg);
             }
             return false;
@@ -574,7 +574,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 methName = MethodBase.GetCurrentMethod().Name;
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
 
             }
@@ -598,15 +598,15 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
                             // Entities whose parent id resolves to a dynamic block reference are
                             // skipped, so only loose entities and those of plain blocks are converted.
-                            Autodesk.AutoCAD.DatabaseServices.BlockReference parnt
+                            Autodesk.AutoCAD.DatabaseServices.BlockReference parent
                                 = BlockHelper.GetBlockReferenceFromObjId(trans, entity.parentBlockId, false, false);
-                            if (parnt != null && parnt.IsDynamicBlock)
+                            if (parent != null && parent.IsDynamicBlock)
                             {
                                 continue;
                             }
                             // A plain block's entities are read from its definition and moved to
                             // where the reference stands.
-                            var blockTransform = parnt?.BlockTransform ?? Matrix3d.Identity;
+                            var blockTransform = parent?.BlockTransform ?? Matrix3d.Identity;
 
                             if (entity.objectType == typeof(Line))
                             {
@@ -700,7 +700,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 methName = MethodBase.GetCurrentMethod().Name;
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
 
             }
@@ -760,7 +760,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 methName = MethodBase.GetCurrentMethod().Name;
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
 
             }
