@@ -866,13 +866,13 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 }
 
                 DBDictionary xd = (DBDictionary)tr.GetObject(ent.ExtensionDictionary, OpenMode.ForWrite);
-                DBObject note1obj = null;
+                DBObject noteObj = null;
 
                 // An existing note is reused, so repeated moves update one object instead of
                 // adding more.
                 if (xd.Contains(NoteKey))
                 {
-                    note1obj = tr.GetObject(xd.GetAt(NoteKey), OpenMode.ForWrite);
+                    noteObj = tr.GetObject(xd.GetAt(NoteKey), OpenMode.ForWrite);
                 }
                 else
                 {
@@ -885,26 +885,26 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         return;
                     }
 
-                    note1obj = (DBObject)Activator.CreateInstance(type);
+                    noteObj = (DBObject)Activator.CreateInstance(type);
 
-                    if (note1obj is null)
+                    if (noteObj is null)
                     {
                         return;
                     }
 
-                    xd.SetAt(NoteKey, note1obj);
+                    xd.SetAt(NoteKey, noteObj);
                     // The new object is first attached to the dictionary and then registered with
                     // the transaction, so it is saved on commit.
-                    tr.AddNewlyCreatedDBObject(note1obj, true);
+                    tr.AddNewlyCreatedDBObject(noteObj, true);
                 }
 
-                Type type2 = note1obj.GetType();
+                Type noteType = noteObj.GetType();
 
                 // The property names are tried in this order, and the first public, writable
                 // instance property is used.
                 string[] names = { "Text", "Note", "Contents" };
                 var prop = names
-                    .Select(name => type2.GetProperty(name, BindingFlags.Public | BindingFlags.Instance))
+                    .Select(name => noteType.GetProperty(name, BindingFlags.Public | BindingFlags.Instance))
                     .FirstOrDefault(p => p != null && p.CanWrite);
 
                 if (prop is null)
@@ -914,7 +914,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
 
                 // This throws if the property is not a string type. The exception is swallowed by
                 // the catch below.
-                prop.SetValue(note1obj, note);
+                prop.SetValue(noteObj, note);
             }
             catch (System.Exception)
             {
