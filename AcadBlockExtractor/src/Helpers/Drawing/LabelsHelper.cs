@@ -62,7 +62,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             List<PlotPoint> plotPoints = blockReferences.Select(s => new PlotPoint { X = s.Position.X, Y = s.Position.Y }).ToList();
                             // The centre is computed only from the X and Y of the insertion
                             // points; Z is ignored for the angle.
-                            PlotPoint centr = this.geometryHelp.GetCenterPoint(plotPoints);
+                            PlotPoint center = this.geometryHelp.GetCenterPoint(plotPoints);
 
                             // Sort by angle around the centre point
                             BlockReference blockReference_start = blockReferences.SingleOrDefault(s => s.ObjectId == startObject.Value);
@@ -70,7 +70,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             // toward +X; ascending order therefore runs clockwise from north.
                             // Example: a block at dx=1, dy=0 gives π/2, and one at dx=0, dy=-1
                             // gives π, so it sorts after.
-                            blockReferences = blockReferences.OrderBy(o => Math.Atan2(o.Position.X - centr.X, o.Position.Y - centr.Y)).ToList();
+                            blockReferences = blockReferences.OrderBy(o => Math.Atan2(o.Position.X - center.X, o.Position.Y - center.Y)).ToList();
 
                             // The start block is looked up before the list is re-sorted. If it is
                             // not among the blocks that were read, nothing is numbered.
@@ -172,7 +172,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
         /// ForceToMaxHeight is true, the height is set even if the text is smaller, which can
         /// enlarge it.
         /// </summary>
-        internal static void ReduceEntiyFontSize(ObjectId objectId, double MaxHeight, bool ForceToMaxHeight = true)
+        internal static void ReduceEntityFontSize(ObjectId objectId, double MaxHeight, bool ForceToMaxHeight = true)
         {
             Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 
@@ -412,27 +412,27 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     return 0.00;
                 }
 
-                using (DBText acMText = new DBText())
+                using (DBText acText = new DBText())
                 {
-                    acMText.SetDatabaseDefaults(db);
-                    acMText.TextString = text;
+                    acText.SetDatabaseDefaults(db);
+                    acText.TextString = text;
 
                     if (textStyleId != null && !textStyleId.Value.IsNull)
-                        acMText.TextStyleId = textStyleId.Value;
+                        acText.TextStyleId = textStyleId.Value;
 
-                    acMText.Height = textHeight;
-                    acMText.Position = Point3d.Origin;
+                    acText.Height = textHeight;
+                    acText.Position = Point3d.Origin;
 
-                    acMText.HorizontalMode = TextHorizontalMode.TextLeft;
-                    acMText.VerticalMode = TextVerticalMode.TextBase;
+                    acText.HorizontalMode = TextHorizontalMode.TextLeft;
+                    acText.VerticalMode = TextVerticalMode.TextBase;
                     // AdjustAlignment is needed so the geometry reflects the new style and height
                     // before the extents are read.
-                    acMText.AdjustAlignment(db);
+                    acText.AdjustAlignment(db);
 
-                    Extents3d extents = acMText.GeometricExtents;
-                    double textModelsspaceWidth = extents.MaxPoint.X - extents.MinPoint.X;
+                    Extents3d extents = acText.GeometricExtents;
+                    double textModelSpaceWidth = extents.MaxPoint.X - extents.MinPoint.X;
                     // Add 1 paper space unit to the text width
-                    double paperSpaceWidth = textModelsspaceWidth + 1;
+                    double paperSpaceWidth = textModelSpaceWidth + 1;
                     return paperSpaceWidth;
                 }
             }
