@@ -114,11 +114,11 @@ namespace AcadBlockExtractor.Models.Setup.ElevPointMapping
 
                 // Keys missing from the JSON keep their initializer defaults, so older files still
                 // load once new settings are added.
-                var deseriesd_setupEpm = JsonConvert.DeserializeObject<Setup_Epm>(read);
+                var deserialized = JsonConvert.DeserializeObject<Setup_Epm>(read);
 
-                if (deseriesd_setupEpm != null)
+                if (deserialized != null)
                 {
-                    setupEpm = deseriesd_setupEpm;
+                    setupEpm = deserialized;
                 }
             }
             catch (Exception exe)

@@ -147,7 +147,7 @@ namespace AcadBlockExtractor.Models.Setup.ExtractionOutput
 
                 var preExisting = setupExtractionOutput.CustomBlockInfos.FirstOrDefault(a => a.BlockName == blockInfo.BlockName);
 
-                if (preExisting != null) return Task.FromResult(preExisting); ;
+                if (preExisting != null) return Task.FromResult(preExisting);
 
 
                 // The part id prefix is the first character of the name; for "Beam" it is "B". The

@@ -99,11 +99,11 @@ namespace AcadBlockExtractor.Models.Setup.ModelCleanup
 
                 string read = File.ReadAllText(DirectoriesHelper.Setup_ModelCleanup_FilePath);
 
-                var loadedEPM = JsonConvert.DeserializeObject<Setup_ModelCleanup>(read);
+                var deserialized = JsonConvert.DeserializeObject<Setup_ModelCleanup>(read);
 
-                if (loadedEPM != null)
+                if (deserialized != null)
                 {
-                    setupModelCleanup = loadedEPM;
+                    setupModelCleanup = deserialized;
                 }
             }
             catch (Exception exe)
