@@ -281,7 +281,7 @@ namespace AcadBlockExtractor.Models.MyObjects
                 try
                 {
                     var textLineSpac = 1.125;
-                    var textLen = 0.75;
+                    var charWidth = 0.75;
 
                     var distance = textLineSpac;
 
@@ -304,7 +304,7 @@ namespace AcadBlockExtractor.Models.MyObjects
                     if (!string.IsNullOrEmpty(Text))
                     {
 
-                        double textTotal = Text.Length * textLen;
+                        double textTotal = Text.Length * charWidth;
 
 
                         if (textTotal > distance) distance = textTotal;

@@ -67,10 +67,10 @@ namespace AcadBlockExtractor.Models.MyObjects
 
                 foreach (var primaryPoint in primaryPoints)
                 {
-                    foreach (var secondaryPoints2 in secondaryPoints)
+                    foreach (var secondaryPoint in secondaryPoints)
                     {
-                        if (Math.Abs(primaryPoint.X - secondaryPoints2.X) <= epsilon &&
-                            Math.Abs(primaryPoint.Y - secondaryPoints2.Y) <= epsilon)
+                        if (Math.Abs(primaryPoint.X - secondaryPoint.X) <= epsilon &&
+                            Math.Abs(primaryPoint.Y - secondaryPoint.Y) <= epsilon)
                         {
                             return true; // A match is found if the points are within the epsilon range
                         }
