@@ -883,11 +883,11 @@ namespace AcadBlockExtractor.BusinessLogic
         #region Draw lines over existing block
         private EntityInfo[] DrawLinesOverBlockInfos(BlockInfo[] blockInfos)
         {
-            string mtdlmn = "";
+            string methodName = "";
             try
             {
                 // The method name is captured only to prefix the error status message.
-                mtdlmn = MethodInfo.GetCurrentMethod().Name;
+                methodName = MethodInfo.GetCurrentMethod().Name;
             }
             catch (Exception)
             {
@@ -896,7 +896,7 @@ namespace AcadBlockExtractor.BusinessLogic
 
             try
             {
-                mtdlmn = MethodInfo.GetCurrentMethod().Name;
+                methodName = MethodInfo.GetCurrentMethod().Name;
 
                 List<EntityInfo> entityInfos = new List<EntityInfo>();
 
@@ -925,7 +925,7 @@ namespace AcadBlockExtractor.BusinessLogic
             }
             catch (Exception ex)
             {
-                var ErrMsg = "Acad Tools: " + mtdlmn;
+                var ErrMsg = "Acad Tools: " + methodName;
                 var msg = ErrMsg + ": " + ex.Message;
                 ActivityHub.Instance.UpdateStatus(msg, uppercase: true, endbreak: false);
             }
