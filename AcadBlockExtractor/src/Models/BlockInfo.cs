@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using FGH = GeometryHelper.GeometryHelp;
-using GH2 = GeometryHelper.Models;
+using GeometryHelper;
+using GeometryHelper.Models;
 using AcadBlockExtractor.Models.MyObjects;
 
 namespace AcadBlockExtractor.Models
@@ -106,7 +106,7 @@ namespace AcadBlockExtractor.Models
         }
 
         // ========== Slopes ==============
-        private FGH geometryHelp = new FGH();
+        private GeometryHelp geometryHelp = new GeometryHelp();
         /// <summary>
         /// Boundary points are copied into GeometryHelper's point type before the polygon slope is
         /// taken; any failure is reported through ActivityHub and the slope falls back to 0.
@@ -130,7 +130,7 @@ namespace AcadBlockExtractor.Models
 
                 try
                 {
-                    List<GH2.PlotPoint> pts = new List<GH2.PlotPoint>(BoundaryPoints.Select(s => new GH2.PlotPoint() { X = s.X, Y = s.Y }));
+                    List<PlotPoint> pts = new List<PlotPoint>(BoundaryPoints.Select(s => new PlotPoint() { X = s.X, Y = s.Y }));
                     var ps = geometryHelp.GetPolygonSlope(pts);
                     return ps;
                 }

@@ -3,7 +3,7 @@ using Autodesk.AutoCAD.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FGH = GeometryHelper.GeometryHelp;
+using GeometryHelper;
 
 namespace AcadBlockExtractor.Models
 {
@@ -124,7 +124,7 @@ namespace AcadBlockExtractor.Models
             }
         }
 
-        private FGH geometryHelp = new FGH();
+        private GeometryHelp geometryHelp = new GeometryHelp();
 
         public double Slope
         {
