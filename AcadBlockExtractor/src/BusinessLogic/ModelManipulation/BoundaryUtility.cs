@@ -6,8 +6,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using System;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices.Core;
-using MxDb = Autodesk.AutoCAD.DatabaseServices;
-using MxEd = Autodesk.AutoCAD.EditorInput;
 
 namespace AcadBlockExtractor.BusinessLogic.ModelManipulation
 {

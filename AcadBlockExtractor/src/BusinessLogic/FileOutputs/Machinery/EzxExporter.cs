@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using EzxLib.Models;
-using MxDb = Autodesk.AutoCAD.DatabaseServices;
-using MxEd = Autodesk.AutoCAD.EditorInput;
 using System.Linq;
 using System.Threading.Tasks;
 using AcadBlockExtractor.Models.Setup.ModelCleanup;
@@ -20,7 +18,7 @@ namespace AcadBlockExtractor.BusinessLogic.FileOutputs.Machinery
     internal class EzxExporter
     {
         private readonly BlockHelper blockHelper = new BlockHelper();
-        internal async Task<ProcessingResult> OutputEzxFileAsync(MxDb.Database db, ObjectId[] objectIds, string outputfolderpath, string filename, bool UsePartIdForStrucName, string strucLayerName)
+        internal async Task<ProcessingResult> OutputEzxFileAsync(Database db, ObjectId[] objectIds, string outputfolderpath, string filename, bool UsePartIdForStrucName, string strucLayerName)
         {
             var pr = new ProcessingResult();
 
