@@ -117,7 +117,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                 tcell.Value = txt;
                 tcell.Alignment = CellAlignment.MiddleCenter;
                 tcell.TextHeight = titleRowTxtHeight;
-                var bpvs = new List<TableItem>();
+                var tableItems = new List<TableItem>();
                 foreach (var ctbr in ctbrList)
                 {
                     var tagName = blockHelper.GetDbBlockPartId(customBlockInfo, ctbr, tr);
@@ -133,13 +133,13 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             tableItem.PropAtts.Add(bpv);
                         }
                     }
-                    bpvs.Add(tableItem);
+                    tableItems.Add(tableItem);
                 }
-                if (bpvs.Count <= 0) return null;
+                if (tableItems.Count <= 0) return null;
                 // Instances with the same tag and the same property key collapse into one row,
                 // with Qty set to the number of instances. Within a group, the first value seen
                 // for each property name is kept.
-                bpvs = bpvs.GroupBy(g => new { t = g.TagName, a = g.PropAttsKey }).Select(s => new TableItem
+                tableItems = tableItems.GroupBy(g => new { t = g.TagName, a = g.PropAttsKey }).Select(s => new TableItem
                 {
                     TagName = s.Key.t,
                     PropAtts = s.SelectMany(sm => sm.PropAtts).GroupBy(g => new { g.PropName }).
@@ -177,22 +177,22 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         cell.TextHeight = titleRowTxtHeight;
                     }
                 }
-                foreach (var bpv in bpvs)
+                foreach (var item in tableItems)
                 {
                     // Appending at Rows.Count puts each data row below everything added so far.
                     table.InsertRows(table.Rows.Count, rowHeight, 1);
                     int ridx = table.Rows.Count - 1;
                     cell = table.Cells[ridx, 0];
-                    cell.Value = bpv.TagName;
+                    cell.Value = item.TagName;
                     cell.Alignment = CellAlignment.MiddleCenter;
                     cell.TextHeight = titleRowTxtHeight;
                     cell = table.Cells[ridx, 1];
-                    cell.Value = bpv.Qty;
+                    cell.Value = item.Qty;
                     cell.Alignment = CellAlignment.MiddleCenter;
                     cell.TextHeight = titleRowTxtHeight;
-                    for (int i = 0; i < bpv.PropAtts.Count; i++)
+                    for (int i = 0; i < item.PropAtts.Count; i++)
                     {
-                        var fValue = bpv.PropAtts[i].FriendlyValue;
+                        var fValue = item.PropAtts[i].FriendlyValue;
                         var idx = i + 2;
                         cell = table.Cells[ridx, idx];
                         cell.Value = fValue;
@@ -213,7 +213,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                     cell.TextHeight = titleRowTxtHeight;
                     // The Count total is the number of selected instances of this block, since
                     // each one added 1 to some Qty.
-                    int totalCount = bpvs.Sum(s => s.Qty);
+                    int totalCount = tableItems.Sum(s => s.Qty);
                     cell.Value = totalCount;
                     for (int i = 0; i < customBlockInfo.PropNamesArray.Length; i++)
                     {
@@ -223,9 +223,9 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         if (!customBlockInfo.PropsToTotalArray.Contains(propName)) continue;
                         bool alldigits = true;
                         double sum = 0;
-                        foreach (var bpv in bpvs)
+                        foreach (var item in tableItems)
                         {
-                            var prop = bpv.PropAtts.FirstOrDefault(f => f.PropName == customBlockInfo.PropNamesArray[i]);
+                            var prop = item.PropAtts.FirstOrDefault(f => f.PropName == customBlockInfo.PropNamesArray[i]);
                             if (prop == null)
                             {
                                 // If any row lacks the property or has a non-numeric value, that
@@ -245,7 +245,7 @@ namespace AcadBlockExtractor.Helpers.Drawing
                             // 2.5, rounded up to 3, times Qty 4 gives 12 Lf.
                             v = v / 12;
                             v = Math.Ceiling(v);
-                            v = v * bpv.Qty;
+                            v = v * item.Qty;
                             sum = sum + v;
                         }
                         if (!alldigits) continue;
