@@ -164,13 +164,11 @@ namespace AcadBlockExtractor.Helpers.Drawing
             {
                 double px = numHelp.Round2NearestFracInch(lineInfo.StartPoint.X, frac);
                 double py = numHelp.Round2NearestFracInch(lineInfo.StartPoint.Y, frac);
-                Point2d p22 = new Point2d(px, py);
-                lineInfo.StartPoint = p22;
+                lineInfo.StartPoint = new Point2d(px, py);
 
                 px = numHelp.Round2NearestFracInch(lineInfo.EndPoint.X, frac);
                 py = numHelp.Round2NearestFracInch(lineInfo.EndPoint.Y, frac);
-                p22 = new Point2d(px, py);
-                lineInfo.EndPoint = p22;
+                lineInfo.EndPoint = new Point2d(px, py);
             }
             catch (System.Exception ex)
             {
