@@ -940,8 +940,7 @@ namespace AcadBlockExtractor.BusinessLogic
 
         public PromptSelectionResult UserSelectObjects(string prompt)
         {
-            var selectAll = cadPromptHelper.UserSelectObjects(prompt);
-            return selectAll;
+            return cadPromptHelper.UserSelectObjects(prompt);
         }
     }
 

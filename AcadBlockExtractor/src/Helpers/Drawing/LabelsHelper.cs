@@ -317,14 +317,8 @@ namespace AcadBlockExtractor.Helpers.Drawing
                         if (textPosition == null) return;
 
 
-                        // Create the text string to write to the block
-                        string sText = textToAdd;
-
-                        AttributeDefinition acAttDef;
                         // Open the Block table for read
                         BlockTable acBlkTbl = acTrans.GetObject(acCurDb.BlockTableId, OpenMode.ForRead) as BlockTable;
-                        // Specify the text position
-                        Point3d acPt3d = textPosition.Value;
                         // Open the model space record for write
                         BlockTableRecord acBlkTblRec = acTrans.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                         // Set the horizontal and vertical modes

@@ -127,8 +127,7 @@ namespace AcadBlockExtractor.Models.MyObjects
                 try
                 {
                     // Throws when PrimaryEnd is null, which the catch turns into a thickness of 0.
-                    var t = this.PrimaryEnd.Length;
-                    r = t;
+                    r = this.PrimaryEnd.Length;
                 }
                 catch (Exception e)
                 {
@@ -146,8 +145,7 @@ namespace AcadBlockExtractor.Models.MyObjects
                 {
                     // The longest side is taken as the length; with no sides FirstOrDefault is
                     // null and the catch returns 0.
-                    var t = this.Sides.OrderByDescending(o => o.Length).FirstOrDefault().Length;
-                    r = t;
+                    r = this.Sides.OrderByDescending(o => o.Length).FirstOrDefault().Length;
                 }
                 catch (Exception e)
                 {
