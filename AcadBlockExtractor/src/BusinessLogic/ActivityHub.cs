@@ -100,9 +100,9 @@ namespace AcadBlockExtractor.BusinessLogic
             }
             catch (Exception ex)
             {
-                string className = "Acad Tools: " + methodName;
+                string baseMsg = "Acad Tools: " + methodName;
 
-                string exString = className + ": " + ex.Message;
+                string exString = baseMsg + ": " + ex.Message;
                 // Reports the failure as a status, uppercased and without a separator line.
                 Instance.UpdateStatus(exString, true, false);
             }
