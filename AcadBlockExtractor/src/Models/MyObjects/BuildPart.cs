@@ -127,8 +127,7 @@ namespace AcadBlockExtractor.Models.MyObjects
                 try
                 {
                     // Throws when PrimaryEnd is null, which the catch turns into a thickness of 0.
-                    var t = this.PrimaryEnd.Length;
-                    r = t;
+                    r = this.PrimaryEnd.Length;
                 }
                 catch (Exception e)
                 {
@@ -146,8 +145,7 @@ namespace AcadBlockExtractor.Models.MyObjects
                 {
                     // The longest side is taken as the length; with no sides FirstOrDefault is
                     // null and the catch returns 0.
-                    var t = this.Sides.OrderByDescending(o => o.Length).FirstOrDefault().Length;
-                    r = t;
+                    r = this.Sides.OrderByDescending(o => o.Length).FirstOrDefault().Length;
                 }
                 catch (Exception e)
                 {
@@ -335,7 +333,6 @@ namespace AcadBlockExtractor.Models.MyObjects
                     col.AddRange(this.AttachedInfos_Primary);
                     col.AddRange(this.AttachedInfos_Secondary);
                     col.AddRange(this.AttachedInfos_FixedLabels);
-                    var w = col.OrderBy(o => o.DistToMark).ToArray();
                     return col.ToArray();
                 }
                 catch (Exception e)
